@@ -1,0 +1,65 @@
+using System;
+using System.Management;
+using Microsoft.VisualBasic.Devices;
+using Newtonsoft.Json.Linq;
+using WixUx.Model;
+
+namespace Prism.Setup.UX.Enviorments
+{
+    /// <summary>
+    /// Licensing server address and machine resources reported by setup.
+    /// </summary>
+    public static class PrismSetupEnvironment
+    {
+        private const string ServerUrlConst = "https://licensing.example";
+
+        public const double Gigabyte = 1024.0 * 1024 * 1024;
+
+        public static string ServerUrl {
+            get { return ServerUrlConst; }
+        }
+        public static int NumbersOfCores
+        {
+            get
+            {
+                // Starts at 2 and adds the cores of every processor, so one 4-core CPU reports 6;
+                // when WMI fails, 2 is returned.
+                var cores = 2;
+                try
+                {
+                    var mbs = new ManagementObjectSearcher("Select * from Win32_Processor");
+                    foreach (var currentObject in mbs.Get())
+                        cores += int.Parse(currentObject["NumberOfCores"].ToString());
+                }
+                catch (Exception)
+                {
+                    // Ignore silently
+                }
+
+                return cores;
+            }
+        }
+
+        public static double RamCounter
+        {
+            get
+            {
+                // Used when the memory query fails; the value is in gigabytes, for example
+                // 17179869184 bytes gives 16.
+                double ram = 8;
+
+                try
+                {
+                    var ci = new ComputerInfo();
+                    var memory = ci.TotalPhysicalMemory;
+                    ram = memory/Gigabyte;
+                }
+                catch (Exception)
+                {
+                    // Ignore silently
+                }
+                return ram;
+            }
+        }
+    }
+}

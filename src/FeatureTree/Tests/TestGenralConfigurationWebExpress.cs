@@ -1,0 +1,48 @@
+using System;
+using Newtonsoft.Json.Linq;
+using Prism.Setup.UX.Launcher;
+
+namespace Prism.Setup.UX.FeatureTree.Tests
+{
+    public class TestGenralConfigurationWebExpress : TestBase
+    {
+        public override bool Execute()
+        {
+            var successfulConfig = true;
+            try
+            {
+                // The string is expected to be a JSON array; anything else throws into the catch
+                // below, which reports a generic failure.
+                var testBase = JArray.Parse(OxygenLicense.Instance.Info.systemCheck("webExpress"));
+                foreach (var item in testBase)
+                {
+                    // Only the first non-passing item is reported; later items are not examined.
+                    if (item["testStatus"].ToString().ToUpper() == "PASS") continue;
+
+                    // HasValues is false for a plain string token, so a bare string message falls
+                    // back to the generic text.
+                    if (item["errorMessage"].HasValues)
+                    {
+                        ErrorMessage = item["errorMessage"].ToString();
+                        if (string.IsNullOrWhiteSpace(ErrorMessage))
+                            ErrorMessage = "Failed to perform system check";
+                    }
+                    else
+                        ErrorMessage = "Failed to perform system check";
+
+                    if (item["testName"] != null)
+                        TrackingErrorMessage = item["testName"].ToString() + ": " + ErrorMessage;
+                    else
+                        TrackingErrorMessage = ErrorMessage;
+                    return false;
+                }
+            }
+            catch (Exception)
+            {
+                TrackingErrorMessage = ErrorMessage = "Failed to perform system check";
+                return false;
+            }
+            return successfulConfig;
+        }
+    }
+}

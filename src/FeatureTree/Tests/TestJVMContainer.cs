@@ -1,0 +1,127 @@
+using System;
+using System.ServiceProcess;
+using System.IO;
+using System.Diagnostics;
+using WixUx.Model;
+using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using Newtonsoft.Json.Linq;
+
+namespace Prism.Setup.UX.FeatureTree.Tests
+{
+    public class TestJVMContainer : TestBase
+    {
+        public const string TestName = "TestJVMContainer";
+        public const string ServiceName = "Fenbeno.JVMConnectorsContainer";
+        public const string ServiceDisplayName = "JVM Connectors Container";
+        public const string DependServiceName = "Fenbeno.Discovery";
+        public const string CommandArgs = @"--jvm --list";
+        public const string UtilExe = @"Fenbeno\DataConnectors\Tools\UpdateUtility\UpdateUtility.exe";
+        /// <summary>
+        /// 30 * 1000 = 30000 ms, used both for each service wait and for the utility process.
+        /// </summary>
+        public const int timout = 30*1000;
+
+        public override bool Execute()
+        {
+            var retVal = false;
+            bool isSvcRunning = false;
+            try
+            {
+                Engine.Log(LogLevel.Standard, $"Starting {TestName} test");
+                // The result is ignored; the dependent service is only given a chance to start
+                // before the container service is checked.
+                SetService(DependServiceName, timout, ServiceControllerStatus.Running);
+
+                var response = SetService(ServiceName, timout, ServiceControllerStatus.Running);
+                switch (response)
+                {
+                    case MyServiceStatus.NotFound:
+                        // Service was not found
+                        ErrorMessage = TrackingErrorMessage = $"{ServiceDisplayName} service was not found";
+                        break;
+                    case MyServiceStatus.CannotStart:
+                        // Service cannot be set
+                        ErrorMessage = TrackingErrorMessage = $"Cannot start {ServiceDisplayName} service";
+                        break;
+                    case MyServiceStatus.Error:
+                        // Service cannot be set
+                        ErrorMessage = TrackingErrorMessage = $"Failed to validate {ServiceDisplayName} service";
+                        break;
+                    case MyServiceStatus.AlreadySet:
+                        isSvcRunning = true;
+                        break;
+                    case MyServiceStatus.SetSuccessfully:
+                        isSvcRunning = true;
+                        break;
+                }
+
+                // Only a running container service is queried; otherwise the error message set
+                // above stands and the result stays false.
+                if(isSvcRunning)
+                {
+                    var file = Path.Combine(GetProgramFilesX64(), UtilExe);
+                    // string.Format with no arguments returns the text unchanged, except that
+                    // braces would be treated as format items.
+                    var args = string.Format(CommandArgs);
+                    var ret = StartCmdProcess(file, args, timout);
+                    switch (ret)
+                    {
+                        case 0:
+                            retVal = true;
+                            break;
+                        default:
+                            ErrorMessage = TrackingErrorMessage = $"Failed to retrieve data from {ServiceDisplayName} service";
+                            break;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ErrorMessage = TrackingErrorMessage = $"Failed testing {ServiceDisplayName} service";
+                Engine.Log(LogLevel.Standard, $"Error during test: {TestName}\n{ex.Message}\n");
+            }
+            return retVal;
+        }
+
+        /// <summary>
+        /// Runs the utility and returns its exit code, or 999 when it does not finish within
+        /// timeOut milliseconds.
+        /// </summary>
+        public static int StartCmdProcess(string file, string args, int timeOut)
+        {
+            int status = 999;
+            var cmdPath = file;
+
+            ProcessStartInfo psi = new ProcessStartInfo(cmdPath);
+
+            psi.UseShellExecute = false;
+            psi.RedirectStandardInput = false;
+            psi.RedirectStandardOutput = true;
+            psi.RedirectStandardError = false;
+            psi.CreateNoWindow = true;
+            psi.Arguments = args;
+            psi.WorkingDirectory = Path.GetDirectoryName(cmdPath);
+
+            Process process = new Process();
+            process = Process.Start(psi);
+            // Standard output is read to the end before waiting, so the timeout only starts once
+            // the process closes its output.
+            string output = process.StandardOutput.ReadToEnd();
+
+            if (process.WaitForExit(timeOut))
+            {
+                status = process.ExitCode;
+                if (status != 0) Engine.Log(LogLevel.Standard, $"Error during {TestName} test. {Path.GetFileName(file)} exitcode:{status.ToString()}, output:\n{output}");
+            }
+            else
+            {
+                // On timeout the process is killed and 999 is returned, which the caller treats as
+                // a failure.
+                process.Kill();
+                Engine.Log(LogLevel.Standard, $"Error during {TestName} test. {Path.GetFileName(file)} output:\n{output}");
+            }
+            return status;
+        }
+
+    }
+}
