@@ -19,6 +19,9 @@ using System.Xml.Linq;
 using System.Management;
 using Newtonsoft.Json;
 using System.ServiceProcess;
+using Localized = Prism.Setup.UX.Resources.Localized;
+
+[assembly: BootstrapperApplication(typeof(Prism.Setup.UX.WixUx))]
 
 namespace Prism.Setup.UX
 {
@@ -198,7 +201,7 @@ namespace Prism.Setup.UX
             {
                 // With UseShellExecute and the "open" verb, the shell picks the handler for the
                 // uri, so a web address opens in the default browser.
-                var process = new Process
+                var process = new System.Diagnostics.Process
                 {
                     StartInfo =
                     {
@@ -226,7 +229,7 @@ namespace Prism.Setup.UX
             // once one Kill fails.
             try
             {
-                foreach (var process in Process.GetProcesses())
+                foreach (var process in System.Diagnostics.Process.GetProcesses())
                 {
                     // StartsWith matches by prefix and is case-sensitive, so every process whose
                     // name begins with the given name is killed.
@@ -287,6 +290,7 @@ namespace Prism.Setup.UX
                     // A help request exits here, before the command line is parsed or any window
                     // is built.
                     ViewModel.RootViewModel.ExitInstaller(0);
+                    return;
                 }
 
                 // The switches are parsed before the view model is built, so the screens can read
@@ -380,11 +384,11 @@ namespace Prism.Setup.UX
                                 dummy.Close();
 
                                 // bring focus back to this app's existing main window
-                                Process cProc = Process.GetCurrentProcess();
-                                Process[] procs = Process.GetProcessesByName(cProc.ProcessName);
+                                System.Diagnostics.Process cProc = System.Diagnostics.Process.GetCurrentProcess();
+                                System.Diagnostics.Process[] procs = System.Diagnostics.Process.GetProcessesByName(cProc.ProcessName);
                                 // Brings the other running setup window forward, skipping this
                                 // process, so the user returns to the installer already running.
-                                foreach (Process p in procs.Where(p => p.Id != cProc.Id))
+                                foreach (System.Diagnostics.Process p in procs.Where(p => p.Id != cProc.Id))
                                 {
                                     IntPtr hWnd = p.MainWindowHandle;
                                     // A process with no main window has a zero handle and is

@@ -5,6 +5,7 @@ using System.Windows.Data;
 using System.Windows.Media;
 using Prism.Setup.UX.Resources;
 using Prism.Setup.UX.ViewModel;
+using Localized = Prism.Setup.UX.Resources.Localized;
 
 namespace Prism.Setup.UX.Converter
 {

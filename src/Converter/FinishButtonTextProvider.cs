@@ -5,6 +5,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
+using Localized = Prism.Setup.UX.Resources.Localized;
 
 namespace Prism.Setup.UX.Converter
 {

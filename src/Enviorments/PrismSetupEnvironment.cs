@@ -2,7 +2,6 @@ using System;
 using System.Management;
 using Microsoft.VisualBasic.Devices;
 using Newtonsoft.Json.Linq;
-using WixUx.Model;
 
 namespace Prism.Setup.UX.Enviorments
 {
@@ -22,9 +21,8 @@ namespace Prism.Setup.UX.Enviorments
         {
             get
             {
-                // Starts at 2 and adds the cores of every processor, so one 4-core CPU reports 6;
-                // when WMI fails, 2 is returned.
-                var cores = 2;
+                // Adds the cores of every processor; when WMI fails, 2 is returned.
+                var cores = 0;
                 try
                 {
                     var mbs = new ManagementObjectSearcher("Select * from Win32_Processor");
@@ -33,7 +31,7 @@ namespace Prism.Setup.UX.Enviorments
                 }
                 catch (Exception)
                 {
-                    // Ignore silently
+                    cores = 2;
                 }
 
                 return cores;

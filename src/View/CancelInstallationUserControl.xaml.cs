@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using Prism.Setup.UX.Branding;
-using Prism.Setup.UX.Presenter;
-using WixMks.Burn.ExitCodes;
 
 namespace Prism.Setup.UX.View
 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
-using WixMks.Burn.ExitCodes;
 
 namespace Prism.Setup.UX.View
 {

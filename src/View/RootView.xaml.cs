@@ -1,4 +1,3 @@
-using PresentationHelper;
 using Prism.Setup.UX.ViewModel;
 using System;
 using System.ComponentModel;

@@ -3,8 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Animation;
-using WixMks.Burn.ExitCodes;
-using Res = Prism.Setup.UX.Resource.Resource;
 
 namespace Prism.Setup.UX.View
 {

@@ -1,9 +1,6 @@
-using Prism.Applications.Utilities;
 using Prism.Licensing;
-using Prism.Licensing.Enums;
 using Prism.Setup.UX.Helper;
 using Prism.Setup.UX.Model;
-using Prism.Setup.UX.Model.E2STools;
 using Prism.Setup.UX.ViewModel.Mvvm;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,5 @@
 using System;
 using System.ServiceProcess;
-using WixUx.Model;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 
 namespace Prism.Setup.UX.FeatureTree.Tests
@@ -9,6 +8,14 @@ namespace Prism.Setup.UX.FeatureTree.Tests
     {
         public string ErrorMessage { get; set; }
         public string TrackingErrorMessage { get; set; }
+
+        /// <summary>
+        /// The application's engine, for the checks' logs and variables.
+        /// </summary>
+        public static Engine Engine
+        {
+            get { return WixUx.Model.Engine; }
+        }
 
         public virtual bool Execute()
         {

@@ -2,12 +2,13 @@ using System;
 using System.ServiceProcess;
 using System.IO;
 using System.Diagnostics;
-using WixUx.Model;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Newtonsoft.Json.Linq;
 
 namespace Prism.Setup.UX.FeatureTree.Tests
 {
+    using Process = System.Diagnostics.Process;
+
     public class TestJVMContainer : TestBase
     {
         public const string TestName = "TestJVMContainer";

@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using System.IO;
 using System.Text;
-using WixUx.Model;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using System.Diagnostics;
 using Microsoft.Win32;
@@ -17,9 +16,12 @@ using Prism.Setup.UX.Launcher;
 using Prism.Setup.UX.Resources;
 using Prism.FenbenoClient;
 using Prism.Runtime.Base.Oxygen.OxygenLicensing;
+using Localized = Prism.Setup.UX.Resources.Localized;
 
 namespace Prism.Setup.UX.FeatureTree.Tests
 {
+    using Process = System.Diagnostics.Process;
+
     public class TestPrismWebConnection : TestBase
     {
         public const string TestName = "TestPrismWebConnection";

@@ -6,13 +6,14 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using Prism.FenbenoClient;
 using Prism.Licensing;
 using Prism.Setup.UX.Helper;
-using WixUx.Helpers;
-using WixUx.Model;
 
 namespace Prism.Setup.UX.FeatureTree.Tests
 {
+    using Process = System.Diagnostics.Process;
+
     /// <summary>
     /// Post-install check that the locally hosted web application answers over HTTP, then registers
     /// the licensed user as super user through the node API.

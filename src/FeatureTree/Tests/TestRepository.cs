@@ -6,11 +6,11 @@ using System.Security.Cryptography;
 using System.ServiceProcess;
 using System.Text;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
-using Prism.Installers;
-using WixUx.Model;
 
 namespace Prism.Setup.UX.FeatureTree.Tests
 {
+    using Process = System.Diagnostics.Process;
+
     /// <summary>
     /// Post-install check that the repository service runs and accepts the credentials stored in
     /// the users file.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace Prism.Setup.UX.ViewModel.Mvvm
 {
@@ -63,14 +64,14 @@ namespace Prism.Setup.UX.ViewModel.Mvvm
         /// Raises PropertyChanged only when the stored value actually changed. Returns whether the
         /// field was assigned.
         /// </summary>
-        protected virtual bool UpdateOnChangeAndRaise<T>(ref T field, T value, string pName)
+        protected virtual bool UpdateOnChangeAndRaise<T>(ref T field, T value, [CallerMemberName] string pName = null)
         {
             if (!UpdateOnChange(ref field, value)) return false;
             OnPropertyChanged(pName);
             return true;
         }
 
-        protected virtual bool UpdateOnChangeAndRaise<T>(ref T field, T value, IEnumerable<string> pNames)
+        protected virtual bool UpdateOnChangeAndRaise<T>(ref T field, T value, params string[] pNames)
         {
             if (!UpdateOnChange(ref field, value)) return false;
             OnPropertiesChanged(pNames);
