@@ -166,6 +166,7 @@ namespace Prism.Setup.UX.ViewModel
             }
             AdvancedViewModel = new AdvancedViewModel(this);
             Register();
+            RegisterMonitor();
             IsWebIISSupported = !IsWinXPOrLower();
             // This local shadows the _timer field. It only requeries command CanExecute every 500
             // ms and never touches the process-polling timer.
@@ -243,7 +244,7 @@ namespace Prism.Setup.UX.ViewModel
                 {
                     isXpOrLower = false;
                 }
-                else if (Environment.Is64BitOperatingSystem && OsInfo.Version.Major == 5 && OsInfo.Version.Major > 1)
+                else if (Environment.Is64BitOperatingSystem && OsInfo.Version.Major == 5 && OsInfo.Version.Minor > 1)
                 {
                     isXpOrLower = false;
                 }
@@ -1187,7 +1188,7 @@ namespace Prism.Setup.UX.ViewModel
             try
             {
                 var additionalTrackingEvents = new List<KeyValuePair<string, string>>() {
-                    new KeyValuePair<string, string>("error", ErrorMessage)
+                    new KeyValuePair<string, string>("error", string.Format("\"{0}\"", ErrorMessage))
                 };
                 additionalTrackingEvents.AddRange(Prism.Setup.UX.Model.InstallationReportModel.CommonStpEndTrackingAtr(this));
                 Model.InstallationReportModel.SendTrackAsync("err", "stp_end", "stp_fail",
@@ -2122,7 +2123,7 @@ namespace Prism.Setup.UX.ViewModel
                         var output = BrandTools.Convert(Validation.error_configurationsNotSuportedCoreMessage, Brand.brand, InstalledVersion);
                         ErrorMessage = output;
                         var additionalTrackingEvents = new List<KeyValuePair<string, string>>() {
-                            new KeyValuePair<string, string>("error", String.Format("\"insufficient number of cores:\" {0}", PrismSetupEnvironment.NumbersOfCores.ToString() ))
+                            new KeyValuePair<string, string>("error", String.Format("\"insufficient number of cores: {0}\"", PrismSetupEnvironment.NumbersOfCores.ToString() ))
                         };
                         additionalTrackingEvents.AddRange(Prism.Setup.UX.Model.InstallationReportModel.CommonStpEndTrackingAtr(this));
                         Model.InstallationReportModel.SendTrackAsync("err", "stp_end", "stp_fail",
