@@ -1,0 +1,63 @@
+using System.Net;
+using System.Net.Sockets;
+using Prism.Setup.UX.Branding;
+using Prism.Setup.UX.CheckUp.Network;
+using Prism.Setup.UX.Process;
+using Prism.Setup.UX.Resources.Localized;
+using Xunit;
+
+namespace WixUX.Tests.Helpers
+{
+    public class HelperTests
+    {
+        [Fact]
+        public void HeldPortIsTakenAndTheNextFreeOneIsSuggested()
+        {
+            var held = new TcpListener(IPAddress.Loopback, 0);
+            held.Start();
+            try
+            {
+                var port = ((IPEndPoint)held.LocalEndpoint).Port;
+
+                Assert.False(NetworkPortIP.IsPortAvailable(port));
+                var suggested = NetworkPortIP.GetAvailablePort(port);
+                Assert.True(suggested > port);
+                Assert.True(NetworkPortIP.IsPortAvailable(suggested));
+            }
+            finally
+            {
+                held.Stop();
+            }
+        }
+
+        [Fact]
+        public void RunningProcessIsFoundAndKilled()
+        {
+            var process = NamedProcess.Start("wixuxprism");
+            var prism = new PrismProcess("wixuxprism", "Prism probe", true);
+
+            Assert.True(prism.IsRunning);
+            Assert.True(prism.TryKillProcess());
+            Assert.True(process.HasExited);
+            Assert.False(prism.IsRunning);
+        }
+
+        [Fact]
+        public void ProcessThatRunsNowhereIsNotRunning()
+        {
+            var prism = new PrismProcess("wixuxnowhere", "Nowhere", false);
+
+            Assert.False(prism.IsRunning);
+            Assert.True(prism.TryKillProcess());
+        }
+
+        [Fact]
+        public void ShippedBrandIsTheProductsOwnAndFillsTexts()
+        {
+            Assert.False(BrandTools.IsRebranded);
+            Assert.True(BrandTools.IsSupportWebsiteAccessAllowed);
+            Assert.Equal("A newer version of Fenbeno (9.1.2) is installed. Uninstall it before you install this version.",
+                BrandTools.Convert(Validation.error_DownGradeDetected, Brand.brand, "9.1.2"));
+        }
+    }
+}

@@ -1,0 +1,153 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Prism.Setup.UX.Configuration;
+using Prism.Setup.UX.FeatureTree;
+using Prism.Setup.UX.IIS;
+using Prism.Setup.UX.Launcher;
+using Prism.Setup.UX.Model;
+using Stubs.Servers;
+using Xunit;
+
+namespace WixUX.Tests.Services
+{
+    public class ServiceTests
+    {
+        private static string DeadUrl()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return "http://127.0.0.1:" + port;
+        }
+
+        [Fact]
+        public void ConfigurationComesFromTheDiscoveryService()
+        {
+            using (var discovery = new DiscoveryServiceStub("{\"listenPort\":8081,\"sslEnabled\":true,\"mainHostUrl\":\"bi.corp.example\"}"))
+            {
+                Environment.SetEnvironmentVariable(ConfigGetter.DiscoveryUrlSetting, discovery.Url);
+
+                Assert.Equal("8081", ConfigGetter.MainListenPort);
+                Assert.True(ConfigGetter.SslEnabled);
+                Assert.Equal("bi.corp.example", ConfigGetter.MainHostUrl);
+            }
+        }
+
+        [Fact]
+        public void WithoutDiscoveryThePortIsEmptyAndSslThrows()
+        {
+            Burn.Start();
+            Environment.SetEnvironmentVariable(ConfigGetter.DiscoveryUrlSetting, DeadUrl());
+
+            Assert.Equal(string.Empty, ConfigGetter.MainListenPort);
+            Assert.ThrowsAny<Exception>(() => ConfigGetter.SslEnabled);
+        }
+
+        [Fact]
+        public void SiteSettingsAreWrittenAndOtherSettingsKept()
+        {
+            Burn.Start();
+            var file = Path.Combine(Directory.CreateTempSubdirectory("wixux").FullName, "web", "serviceSettings.json");
+            Environment.SetEnvironmentVariable(IISFunctions.ServiceSettingsFileSetting, file);
+            IISFunctions.webSiteName = "Fenbeno Web";
+            IISFunctions.webSitePort = "8082";
+
+            IISFunctions.flushProps();
+            var settings = JObject.Parse(File.ReadAllText(file));
+            settings["LogLevel"] = "debug";
+            File.WriteAllText(file, settings.ToString());
+            IISFunctions.webSitePort = "8083";
+            IISFunctions.flushProps();
+
+            settings = JObject.Parse(File.ReadAllText(file));
+            Assert.Equal("Fenbeno Web", (string)settings["WebSiteName"]);
+            Assert.Equal("8083", (string)settings["WebSitePort"]);
+            Assert.Equal("debug", (string)settings["LogLevel"]);
+        }
+
+        [Fact]
+        public void TrackingEventIsPostedAsJson()
+        {
+            Burn.Start();
+            var url = DeadUrl() + "/track/";
+            using (var listener = new HttpListener())
+            {
+                listener.Prefixes.Add(url);
+                listener.Start();
+                var received = listener.GetContextAsync().ContinueWith(t =>
+                {
+                    var body = new StreamReader(t.Result.Request.InputStream).ReadToEnd();
+                    t.Result.Response.Close();
+                    return body;
+                });
+                Environment.SetEnvironmentVariable(InstallationReportModel.TrackingUrlSetting, url);
+
+                InstallationReportModel.SendTrack("err", "stp_end", "stp_fail", new List<KeyValuePair<string, string>>
+                {
+                    new KeyValuePair<string, string>("error", "\"Failed \\\"web\\\"\""),
+                    new KeyValuePair<string, string>("upgrade", "true")
+                });
+
+                Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
+                var json = JObject.Parse(received.Result);
+                Assert.Equal("err", (string)json["level"]);
+                Assert.Equal("stp_end", (string)json["category"]);
+                Assert.Equal("stp_fail", (string)json["event"]);
+                Assert.Equal("Failed \"web\"", (string)json["attributes"]["error"]);
+                Assert.True((bool)json["attributes"]["upgrade"]);
+            }
+        }
+
+        [Fact]
+        public void TrackingToADeadAddressIsLoggedNotThrown()
+        {
+            var engine = Burn.Start();
+            Environment.SetEnvironmentVariable(InstallationReportModel.TrackingUrlSetting, DeadUrl() + "/track");
+
+            InstallationReportModel.SendTrack("info", string.Empty, "stp_uninstall", null);
+
+            Assert.Contains(engine.Messages, m => m.Contains("Tracking stp_uninstall not sent"));
+        }
+
+        [Fact]
+        public void ReachableLicenceServicePassesTheLicenceCheck()
+        {
+            Burn.Start();
+            using (var service = new LicenceServiceStub())
+            {
+                Environment.SetEnvironmentVariable(OxygenLicense.ServiceUrlSetting, service.Url);
+                var test = new Test { ClassName = "TestPrismOxygen" };
+                bool? result = null;
+
+                test.Execute(passed => result = passed);
+
+                Assert.True(result);
+                Assert.Null(test.ErrorMessage);
+            }
+        }
+
+        [Fact]
+        public void RefusingLicenceServiceFailsTheWebConfigurationCheck()
+        {
+            Burn.Start();
+            using (var service = new LicenceServiceStub())
+            {
+                Environment.SetEnvironmentVariable(OxygenLicense.ServiceUrlSetting, service.Url);
+                OxygenLicense.Reset();
+                var test = new Test { ClassName = "TestGenralConfigurationWeb" };
+                bool? result = null;
+
+                test.Execute(passed => result = passed);
+
+                Assert.False(result);
+                Assert.Equal("Failed to perform system check", test.ErrorMessage);
+            }
+        }
+    }
+}
