@@ -75,6 +75,9 @@ namespace Prism.Licensing
             get { return null; }
         }
 
+        /// <summary>
+        /// Drops the licence held; none is ever held here.
+        /// </summary>
         public void ResetLicense()
         {
         }
