@@ -102,7 +102,7 @@ namespace Prism.Setup.UX.ViewModel
             get
             {
                 int port;
-                return int.TryParse(PortText, out port) && port >= 0 && port < ushort.MaxValue && !NetworkPortIP.IsPortAvailable(port);
+                return int.TryParse(PortText, out port) && !NetworkPortIP.IsPortAvailable(port);
             }
         }
 

@@ -18,7 +18,6 @@ namespace Prism.Setup.UX.ViewModel.Mvvm
 
         public RelayCommand(Action<object> execute, Predicate<object> canExecute)
         {
-            if (execute == null) throw new ArgumentNullException("execute");
             _execute = execute;
             _canExecute = canExecute;
         }
