@@ -84,10 +84,10 @@ namespace Stubs.Burn
         {
             pqwValue = 0;
             object value;
-            Version version;
             if (!_variables.TryGetValue(wzVariable, out value)) return E_NOTFOUND;
+            var version = value as Version;
             if (value is long) pqwValue = (long)value;
-            else if (value is Version || Version.TryParse(value.ToString(), out version)) pqwValue = ToLong(value as Version ?? Version.Parse(value.ToString()));
+            else if (version != null || Version.TryParse(value.ToString(), out version)) pqwValue = ToLong(version);
             else return E_INVALIDARG;
             return S_OK;
         }
