@@ -62,7 +62,8 @@ namespace Stubs.Burn
 
         /// <summary>
         /// Writes the value and its terminator into the caller's buffer of pcchValue characters;
-        /// when it doesn't fit, answers "more data" with the length needed, as Burn does.
+        /// when it doesn't fit, answers "more data" with the length needed, terminator included,
+        /// as Burn does.
         /// </summary>
         public int GetVariableString(string wzVariable, IntPtr wzValue, ref int pcchValue)
         {
@@ -71,7 +72,7 @@ namespace Stubs.Burn
             var text = value is Version ? value.ToString() : Convert.ToString(value, CultureInfo.InvariantCulture);
             if (wzValue == IntPtr.Zero || pcchValue < text.Length + 1)
             {
-                pcchValue = text.Length;
+                pcchValue = text.Length + 1;
                 return E_MOREDATA;
             }
             var chars = (text + "\0").ToCharArray();

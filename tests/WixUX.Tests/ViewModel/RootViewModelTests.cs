@@ -19,7 +19,8 @@ namespace WixUX.Tests.ViewModel
 
         private string WriteLogs()
         {
-            var logs = Directory.CreateDirectory(Path.Combine(_folder, "logs")).FullName;
+            // Longer than the 80 characters that BootstrapperCore first asks a string variable in.
+            var logs = Directory.CreateDirectory(Path.Combine(_folder, "logs of a setup whose path is longer than the first buffer")).FullName;
             foreach (var name in new[] { "Setup.log", "Setup.log.html", "Setup_001_package.log", "Other.log" })
             {
                 File.WriteAllText(Path.Combine(logs, name), name);
