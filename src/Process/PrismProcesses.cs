@@ -10,6 +10,8 @@ namespace Prism.Setup.UX.Process
     /// </summary>
     public class PrismProcesses : ObservableCollection<PrismProcess>
     {
+        /// <param name="onlyRunning">Only the running processes that the user is asked to close;
+        /// otherwise all of them, services too.</param>
         public PrismProcesses(bool onlyRunning)
         {
             var prompting = new[]
@@ -31,7 +33,7 @@ namespace Prism.Setup.UX.Process
                 Localized.Process.process_name_WebExpress
             };
             var all = prompting.Select(n => new PrismProcess(n, n, true)).Concat(services.Select(n => new PrismProcess(n, n, false)));
-            foreach (var process in all.Where(p => !onlyRunning || p.IsRunning))
+            foreach (var process in all.Where(p => !onlyRunning || (p.IsPrompting && p.IsRunning)))
             {
                 Add(process);
             }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Prism.Setup.UX.Branding;
@@ -43,12 +44,20 @@ namespace WixUX.Tests.Helpers
         }
 
         [Fact]
-        public void ProcessThatRunsNowhereIsNotRunning()
+        public void OnlyRunningProcessesThatPromptAreListedToClose()
         {
-            var prism = new PrismProcess("wixuxnowhere", "Nowhere", false);
-
-            Assert.False(prism.IsRunning);
-            Assert.True(prism.TryKillProcess());
+            var studio = NamedProcess.Start(Process.process_name_studio);
+            var service = NamedProcess.Start(Process.process_name_psm);
+            try
+            {
+                Assert.Equal(new[] { Process.process_name_studio }, new PrismProcesses(true).Select(p => p.Name));
+                Assert.Contains(new PrismProcesses(false), p => p.Name == Process.process_name_psm && p.IsRunning);
+            }
+            finally
+            {
+                studio.Kill();
+                service.Kill();
+            }
         }
 
         [Fact]
