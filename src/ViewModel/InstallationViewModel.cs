@@ -1188,7 +1188,7 @@ namespace Prism.Setup.UX.ViewModel
             try
             {
                 var additionalTrackingEvents = new List<KeyValuePair<string, string>>() {
-                    new KeyValuePair<string, string>("error", string.Format("\"{0}\"", ErrorMessage))
+                    new KeyValuePair<string, string>("error", Newtonsoft.Json.JsonConvert.ToString(ErrorMessage))
                 };
                 additionalTrackingEvents.AddRange(Prism.Setup.UX.Model.InstallationReportModel.CommonStpEndTrackingAtr(this));
                 Model.InstallationReportModel.SendTrackAsync("err", "stp_end", "stp_fail",
