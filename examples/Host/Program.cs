@@ -34,7 +34,8 @@ namespace Host
             try
             {
                 // Burn calls this; BootstrapperCore then starts the STA thread that WixUx.Run and its
-                // WPF window need.
+                // WPF window need. This host is net10.0 without WPF, so it never gets as far as
+                // WixUx.Run: that runs only under Burn, on .NET Framework 4.8.
                 application.OnStartup();
             }
             catch (PlatformNotSupportedException e)
