@@ -15,28 +15,16 @@ namespace Prism.Setup.UX.ViewModel
             Commercial
         }
 
-        private LicenseTypes _licenseType;
-        private DateTime? _expiration;
+        private readonly LicenseTypes _licenseType;
+        /// <summary>
+        /// When the licence expires; null for one that doesn't.
+        /// </summary>
+        private readonly DateTime? _expiration;
 
         public SummaryViewModel()
         {
             _licenseType = LicenseManagement.Instance.IsTrial ? LicenseTypes.Trial : LicenseTypes.Commercial;
             _expiration = LicenseManagement.Instance.Expiration;
-        }
-
-        public LicenseTypes LicenseType
-        {
-            get { return _licenseType; }
-            set { UpdateOnChangeAndRaise(ref _licenseType, value, "LicenseType", "IsTrial"); }
-        }
-
-        /// <summary>
-        /// When the licence expires; null for one that doesn't.
-        /// </summary>
-        public DateTime? Expiration
-        {
-            get { return _expiration; }
-            set { UpdateOnChangeAndRaise(ref _expiration, value, "Expiration", "IsExpired", "IsLastWeek"); }
         }
 
         public bool IsTrial

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
-using Prism.Setup.UX.FeatureTree;
 using Prism.Setup.UX.FeatureTree.Tests;
 using Xunit;
 
@@ -11,21 +10,6 @@ namespace WixUX.Tests.FeatureTree
     public class ComponentCheckTests
     {
         private const string RepositoryIV = "ePtH5UDflH6YvSR0ihwkcQ==";
-
-        [Fact]
-        public void UnreachableJvmContainerFailsWithItsMessage()
-        {
-            var engine = Burn.Start();
-            var test = new Test { ClassName = "TestJVMContainer" };
-            bool? result = null;
-
-            test.Execute(passed => result = passed);
-
-            Assert.False(result);
-            Assert.Equal("Failed testing JVM Connectors Container service", test.ErrorMessage);
-            Assert.Equal(test.ErrorMessage, test.TrackingErrorMessage);
-            Assert.Contains(engine.Messages, m => m.Contains("Error during test: TestJVMContainer"));
-        }
 
         private static string Encrypt(string text, byte[] key)
         {

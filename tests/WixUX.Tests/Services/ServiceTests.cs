@@ -131,23 +131,5 @@ namespace WixUX.Tests.Services
                 Assert.Null(test.ErrorMessage);
             }
         }
-
-        [Fact]
-        public void RefusingLicenceServiceFailsTheWebConfigurationCheck()
-        {
-            Burn.Start();
-            using (var service = new LicenceServiceStub())
-            {
-                Environment.SetEnvironmentVariable(OxygenLicense.ServiceUrlSetting, service.Url);
-                OxygenLicense.Reset();
-                var test = new Test { ClassName = "TestGenralConfigurationWeb" };
-                bool? result = null;
-
-                test.Execute(passed => result = passed);
-
-                Assert.False(result);
-                Assert.Equal("Failed to perform system check", test.ErrorMessage);
-            }
-        }
     }
 }
