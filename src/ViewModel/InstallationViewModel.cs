@@ -2239,8 +2239,7 @@ namespace Prism.Setup.UX.ViewModel
                     e.State = RequestState.Repair;
                 }
             }
-            // Add throws if a package id is planned twice without the list being cleared.
-            _packageList.Add(e.PackageId, e.State);
+            _packageList[e.PackageId] = e.State;
         }
 
         private void PlanComplete(object sender, PlanCompleteEventArgs e)

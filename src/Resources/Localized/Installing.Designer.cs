@@ -46,6 +46,12 @@ namespace Prism.Setup.UX.Resources.Localized {
             }
         }
         
+        public static string btn_uninstall {
+            get {
+                return ResourceManager.GetString("btn_uninstall", resourceCulture);
+            }
+        }
+        
         public static string lastnext {
             get {
                 return ResourceManager.GetString("lastnext", resourceCulture);
@@ -235,6 +241,12 @@ namespace Prism.Setup.UX.Resources.Localized {
         public static string txt_progress {
             get {
                 return ResourceManager.GetString("txt_progress", resourceCulture);
+            }
+        }
+        
+        public static string txt_removeUserData {
+            get {
+                return ResourceManager.GetString("txt_removeUserData", resourceCulture);
             }
         }
         
