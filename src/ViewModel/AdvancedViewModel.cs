@@ -1,4 +1,5 @@
 using Prism.Setup.UX.CheckUp.Network;
+using Prism.Setup.UX.Configuration;
 using Prism.Setup.UX.ViewModel.Mvvm;
 
 namespace Prism.Setup.UX.ViewModel
@@ -18,6 +19,8 @@ namespace Prism.Setup.UX.ViewModel
 
         private readonly InstallationViewModel _ivm;
         private readonly InstallationState _rollbackState;
+        private RelayCommand _backCommand;
+        private RelayCommand _installCommand;
 
         public AdvancedViewModel(InstallationViewModel ivm)
             : this(ivm, ivm.State)
@@ -95,14 +98,48 @@ namespace Prism.Setup.UX.ViewModel
         }
 
         /// <summary>
-        /// The typed port is taken on this machine.
+        /// The typed port is taken on this machine; the port that the product's web already
+        /// listens on is not, since it is this setup's own.
         /// </summary>
         public bool IsPortUsed
         {
             get
             {
                 int port;
-                return int.TryParse(PortText, out port) && !NetworkPortIP.IsPortAvailable(port);
+                return int.TryParse(PortText, out port) && PortText != ConfigGetter.OriginalListenPort && !NetworkPortIP.IsPortAvailable(port);
+            }
+        }
+
+        /// <summary>
+        /// Back to the step the advanced screen came from.
+        /// </summary>
+        public RelayCommand BackCommand
+        {
+            get { return _backCommand ?? (_backCommand = new RelayCommand(p => _ivm.State = _rollbackState)); }
+        }
+
+        /// <summary>
+        /// Modifies an installed product, upgrades on an upgrade, and otherwise installs.
+        /// </summary>
+        public RelayCommand InstallCommand
+        {
+            get
+            {
+                return _installCommand ?? (_installCommand = new RelayCommand(p =>
+                {
+                    if (_ivm.Installed)
+                    {
+                        _ivm.ModifyCommand.Execute(p);
+                    }
+                    else if (_ivm.Upgrade)
+                    {
+                        _ivm.InstallCommand.Execute(p);
+                    }
+                    else
+                    {
+                        _ivm.State = InstallationState.Applying;
+                    }
+                }));
             }
         }
 

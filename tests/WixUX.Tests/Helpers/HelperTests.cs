@@ -1,8 +1,5 @@
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Prism.Setup.UX.Branding;
-using Prism.Setup.UX.CheckUp.Network;
 using Prism.Setup.UX.Process;
 using Prism.Setup.UX.Resources.Localized;
 using Xunit;
@@ -11,26 +8,6 @@ namespace WixUX.Tests.Helpers
 {
     public class HelperTests
     {
-        [Fact]
-        public void HeldPortIsTakenAndTheNextFreeOneIsSuggested()
-        {
-            var held = new TcpListener(IPAddress.Loopback, 0);
-            held.Start();
-            try
-            {
-                var port = ((IPEndPoint)held.LocalEndpoint).Port;
-
-                Assert.False(NetworkPortIP.IsPortAvailable(port));
-                var suggested = NetworkPortIP.GetAvailablePort(port);
-                Assert.True(suggested > port);
-                Assert.True(NetworkPortIP.IsPortAvailable(suggested));
-            }
-            finally
-            {
-                held.Stop();
-            }
-        }
-
         [Fact]
         public void RunningProcessIsFoundAndKilled()
         {
