@@ -1074,7 +1074,7 @@ namespace Prism.Setup.UX.ViewModel
         public WelcomeScreenViewModel WelcomeScreenViewModel
         {
             get { return _welcomeScreenViewModel; }
-            set { UpdateOnChangeAndRaise(ref _welcomeScreenViewModel, value, "WelcomeScreenViewMode"); }
+            set { UpdateOnChangeAndRaise(ref _welcomeScreenViewModel, value); }
         }
 
         public bool IsRunnableAppSelected

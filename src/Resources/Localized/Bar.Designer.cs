@@ -51,6 +51,15 @@ namespace Prism.Setup.UX.Resources.Localized {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Cancel.
+        /// </summary>
+        public static string btn_cancel {
+            get {
+                return ResourceManager.GetString("btn_cancel", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Check components.
         /// </summary>
         public static string tab_checkcomponents {
