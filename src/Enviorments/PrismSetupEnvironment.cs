@@ -14,8 +14,13 @@ namespace Prism.Setup.UX.Enviorments
 
         public const double Gigabyte = 1024.0 * 1024 * 1024;
 
+        /// <summary>
+        /// The environment variable that points the licensing server elsewhere.
+        /// </summary>
+        public const string ServerUrlSetting = "PRISM_SETUP_LICENSING_URL";
+
         public static string ServerUrl {
-            get { return ServerUrlConst; }
+            get { return Environment.GetEnvironmentVariable(ServerUrlSetting) ?? ServerUrlConst; }
         }
         public static int NumbersOfCores
         {

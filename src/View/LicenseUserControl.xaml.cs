@@ -99,6 +99,18 @@ namespace Prism.Setup.UX.View
             };
         }
 
+        /// <summary>
+        /// A PasswordBox's password can't be bound, so it is handed to the view model here.
+        /// </summary>
+        private void inputPassword_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            var ivm = DataContext as InstallationViewModel;
+            if (ivm != null && ivm.LicenseViewModel != null)
+            {
+                ivm.LicenseViewModel.Password = inputPassword.Password;
+            }
+        }
+
         private void signbox_GotFocus(object sender, RoutedEventArgs e)
         {
             // Focusing a sign-in box collapses the serial panel if it is open.

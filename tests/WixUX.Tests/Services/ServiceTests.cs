@@ -17,7 +17,7 @@ namespace WixUX.Tests.Services
 {
     public class ServiceTests
     {
-        private static string DeadUrl()
+        internal static string DeadUrl()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
