@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Prism.Setup.UX.Configuration;
@@ -10,6 +12,7 @@ using Prism.Setup.UX.FeatureTree;
 using Prism.Setup.UX.IIS;
 using Prism.Setup.UX.Launcher;
 using Prism.Setup.UX.Model;
+using Prism.Setup.UX.ViewModel;
 using Stubs.Servers;
 using Xunit;
 
@@ -71,10 +74,11 @@ namespace WixUX.Tests.Services
             Assert.Equal("debug", (string)settings["LogLevel"]);
         }
 
-        [Fact]
-        public void TrackingEventIsPostedAsJson()
+        /// <summary>
+        /// The tracking event that send posts, as the tracking server receives it.
+        /// </summary>
+        private static JObject PostedEvent(Action send)
         {
-            Burn.Start();
             var url = DeadUrl() + "/track/";
             using (var listener = new HttpListener())
             {
@@ -88,20 +92,53 @@ namespace WixUX.Tests.Services
                 });
                 Environment.SetEnvironmentVariable(InstallationReportModel.TrackingUrlSetting, url);
 
-                InstallationReportModel.SendTrack("err", "stp_end", "stp_fail", new List<KeyValuePair<string, string>>
-                {
-                    new KeyValuePair<string, string>("error", "\"Failed \\\"web\\\"\""),
-                    new KeyValuePair<string, string>("upgrade", "true")
-                });
+                send();
 
                 Assert.True(received.Wait(TimeSpan.FromSeconds(10)));
-                var json = JObject.Parse(received.Result);
-                Assert.Equal("err", (string)json["level"]);
-                Assert.Equal("stp_end", (string)json["category"]);
-                Assert.Equal("stp_fail", (string)json["event"]);
-                Assert.Equal("Failed \"web\"", (string)json["attributes"]["error"]);
-                Assert.True((bool)json["attributes"]["upgrade"]);
+                return JObject.Parse(received.Result);
             }
+        }
+
+        [Fact]
+        public void TrackingEventIsPostedAsJson()
+        {
+            Burn.Start();
+
+            var json = PostedEvent(() => InstallationReportModel.SendTrack("err", "stp_end", "stp_fail", new List<KeyValuePair<string, string>>
+            {
+                new KeyValuePair<string, string>("error", "\"Failed \\\"web\\\"\""),
+                new KeyValuePair<string, string>("upgrade", "true")
+            }));
+
+            Assert.Equal("err", (string)json["level"]);
+            Assert.Equal("stp_end", (string)json["category"]);
+            Assert.Equal("stp_fail", (string)json["event"]);
+            Assert.Equal("Failed \"web\"", (string)json["attributes"]["error"]);
+            Assert.True((bool)json["attributes"]["upgrade"]);
+        }
+
+        [Fact]
+        public void FailedComponentCheckIsTrackedWithItsMessageAndShown()
+        {
+            Burn.Start();
+            // The installation's constructor needs WPF; the component checks don't.
+            var ivm = (InstallationViewModel)RuntimeHelpers.GetUninitializedObject(typeof(InstallationViewModel));
+            var check = new Test { ClassName = "Missing\"Check", Title = "Checking", MaxRetryCount = 1 };
+            var feature = new Feature { Id = "PrismWebFeature", Selected = true };
+            feature.Tests.Add(check);
+            var group = new FeatureGroup();
+            group.Features.Add(feature);
+            var type = new InstallationType();
+            type.Groups.Add(group);
+            ivm.FeatureTreeInstallation = new Prism.Setup.UX.FeatureTree.FeatureTree();
+            ivm.FeatureTreeInstallation.InstallationTypes.Add(type);
+
+            var json = PostedEvent(() => ivm.TestAgainCommand.Execute(null));
+
+            Assert.Equal("stp_fail", (string)json["event"]);
+            Assert.StartsWith("Missing\"Check could not run", (string)json["attributes"]["error"]);
+            Assert.True(SpinWait.SpinUntil(() => !string.IsNullOrEmpty(ivm.CheckingError), 5000));
+            Assert.Equal(check.ErrorMessage, ivm.CheckingError);
         }
 
         [Fact]
