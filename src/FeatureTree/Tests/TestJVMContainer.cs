@@ -103,23 +103,24 @@ namespace Prism.Setup.UX.FeatureTree.Tests
             psi.Arguments = args;
             psi.WorkingDirectory = Path.GetDirectoryName(cmdPath);
 
-            Process process = new Process();
-            process = Process.Start(psi);
-            // Standard output is read to the end before waiting, so the timeout only starts once
-            // the process closes its output.
-            string output = process.StandardOutput.ReadToEnd();
+            using (Process process = Process.Start(psi))
+            {
+                // Standard output is read in the background, so the timeout runs from the start
+                // even while the process keeps its output open.
+                var output = process.StandardOutput.ReadToEndAsync();
 
-            if (process.WaitForExit(timeOut))
-            {
-                status = process.ExitCode;
-                if (status != 0) Engine.Log(LogLevel.Standard, $"Error during {TestName} test. {Path.GetFileName(file)} exitcode:{status.ToString()}, output:\n{output}");
-            }
-            else
-            {
-                // On timeout the process is killed and 999 is returned, which the caller treats as
-                // a failure.
-                process.Kill();
-                Engine.Log(LogLevel.Standard, $"Error during {TestName} test. {Path.GetFileName(file)} output:\n{output}");
+                if (process.WaitForExit(timeOut))
+                {
+                    status = process.ExitCode;
+                    if (status != 0) Engine.Log(LogLevel.Standard, $"Error during {TestName} test. {Path.GetFileName(file)} exitcode:{status.ToString()}, output:\n{output.Result}");
+                }
+                else
+                {
+                    // On timeout the process is killed and 999 is returned, which the caller treats as
+                    // a failure; output still held open after that is not waited for.
+                    process.Kill();
+                    Engine.Log(LogLevel.Standard, $"Error during {TestName} test. {Path.GetFileName(file)} output:\n{(output.Wait(timeOut) ? output.Result : string.Empty)}");
+                }
             }
             return status;
         }

@@ -170,29 +170,29 @@ namespace Prism.Setup.UX.FeatureTree.Tests
             procStartInfo.CreateNoWindow = true;
             procStartInfo.Arguments = args;
             procStartInfo.WorkingDirectory = Path.GetDirectoryName(file);
-            Process thisProcess = new Process();
-
             // Sets the start up information to the process about to be launched.
-            thisProcess = Process.Start(procStartInfo);
-            // Reading all output before waiting keeps the child from blocking on a full pipe, but
-            // it also blocks until the child closes stdout, which can take longer than timeOut.
-            string outStr = thisProcess.StandardOutput.ReadToEnd();
+            using (Process thisProcess = Process.Start(procStartInfo))
+            {
+                // The output is read in the background, so a child that keeps stdout open cannot
+                // hold off the timeout, and its output never fills the pipe.
+                var outRead = thisProcess.StandardOutput.ReadToEndAsync();
 
-            // Check to see if the process is launched
-            if (thisProcess.WaitForExit(timeOut))
-            {
-                exitCode = thisProcess.ExitCode;
-                // Retrieves the ended process' exit code
-                if (exitCode != 0)
-                    Engine.Log(LogLevel.Standard, string.Format("Error during {0} test. {1} exitcode:{2}, output:\n{3}",
-                        TestName, Path.GetFileName(file), exitCode.ToString(), outStr));
-            }
-            else
-            {
-                // Process timed out, kill it
-                thisProcess.Kill();
-                Engine.Log(LogLevel.Standard, string.Format("Error during {0} test. {1} output:\n{2}",
-                    TestName, Path.GetFileName(file), outStr));
+                // Check to see if the process is launched
+                if (thisProcess.WaitForExit(timeOut))
+                {
+                    exitCode = thisProcess.ExitCode;
+                    // Retrieves the ended process' exit code
+                    if (exitCode != 0)
+                        Engine.Log(LogLevel.Standard, string.Format("Error during {0} test. {1} exitcode:{2}, output:\n{3}",
+                            TestName, Path.GetFileName(file), exitCode.ToString(), outRead.Result));
+                }
+                else
+                {
+                    // Process timed out, kill it; output still held open after that is not waited for
+                    thisProcess.Kill();
+                    Engine.Log(LogLevel.Standard, string.Format("Error during {0} test. {1} output:\n{2}",
+                        TestName, Path.GetFileName(file), outRead.Wait(timeOut) ? outRead.Result : string.Empty));
+                }
             }
             return exitCode;
         }

@@ -43,6 +43,16 @@ namespace WixUX.Tests.FeatureTree
         }
 
         [Fact]
+        public void RepositoryShellThatStallsIsKilledAtTheTimeout()
+        {
+            WixUX.Tests.Burn.Start();
+            var started = DateTime.UtcNow;
+
+            Assert.Equal(999, TestRepository.StartCmdProcess("/bin/sleep", "10", 500));
+            Assert.True(DateTime.UtcNow - started < TimeSpan.FromSeconds(5));
+        }
+
+        [Fact]
         public void MalformedUsersFileThrows()
         {
             var file = Path.GetTempFileName();
