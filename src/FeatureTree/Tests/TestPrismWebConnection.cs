@@ -41,7 +41,13 @@ namespace Prism.Setup.UX.FeatureTree.Tests
         public const string FileIISExpress = "iisexpress.exe";
         public const string UrlLocalFormat = "{1}://localhost:{0}/app/account#/login";
         public const string UrlLocalFormatNode = @"{1}://localhost:{0}/api/test";
-        public const string UrlLocalFormatNodeAddUser = @"{1}://localhost:{0}/api/users/super?secret=SUPER_USER_SECRET";
+        /// <summary>
+        /// {2} is the secret that the web's super-user call expects; it comes from the
+        /// SuperUserSecretSetting environment variable, else DefaultSuperUserSecret.
+        /// </summary>
+        public const string UrlLocalFormatNodeAddUser = @"{1}://localhost:{0}/api/users/super?secret={2}";
+        public const string SuperUserSecretSetting = "PRISM_SETUP_SUPER_USER_SECRET";
+        private const string DefaultSuperUserSecret = "SUPER_USER_SECRET";
         public const string UrlIPFormat = "{2}://{1}:{0}/app/account#/login";
         public const string UrlIPFormatNode = @"{2}://{1}:{0}/api/test";
         public string FenbenoProtocol = string.Empty;
@@ -255,7 +261,7 @@ namespace Prism.Setup.UX.FeatureTree.Tests
 
 
         /// <summary>
-        /// The result is not used; failures are only logged, and the response is never disposed.
+        /// The result is not used; failures are only logged, and the response is closed at once.
         /// </summary>
         void connectToiisNode()
         {
@@ -296,6 +302,7 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                     req.UserAgent = @"Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/33.0.1750.146 Safari/537.36";
                     res = req.GetResponse();
                 }
+                res.Close();
             }
             catch (Exception ex)
             {
@@ -312,7 +319,8 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                 if (!RegistryHelper.TryGetPort(out port))
                     return;
 
-                string url = string.Format(UrlLocalFormatNodeAddUser, port.ToString(global::System.Globalization.CultureInfo.InvariantCulture), FenbenoProtocol);
+                string url = string.Format(UrlLocalFormatNodeAddUser, port.ToString(global::System.Globalization.CultureInfo.InvariantCulture), FenbenoProtocol,
+                    Uri.EscapeDataString(Environment.GetEnvironmentVariable(SuperUserSecretSetting) ?? DefaultSuperUserSecret));
                 // JsonConvert.ToString quotes and escapes each value, and null becomes an empty
                 // string.
                 string json = $"\"email\":{JsonConvert.ToString(LicenseManagement.Instance.Email ?? string.Empty)},\"password\":{JsonConvert.ToString(LicenseManagement.Instance.Password ?? string.Empty)}";

@@ -6,6 +6,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
+using Newtonsoft.Json;
 using Prism.FenbenoClient;
 using Prism.Licensing;
 using Prism.Setup.UX.Helper;
@@ -32,11 +33,13 @@ namespace Prism.Setup.UX.FeatureTree.Tests
 
         /// <summary>
         /// {0} is the port read by RegistryHelper.TryGetPort; the IP variants add the host's first
-        /// IPv4 address as {1}.
+        /// IPv4 address as {1}, and the super-user call the secret from the
+        /// TestPrismWebConnection.SuperUserSecretSetting environment variable.
         /// </summary>
         public const string UrlLocalFormat = "http://localhost:{0}/app/account#/login";
         public const string UrlLocalFormatNode = "http://localhost:{0}/api/test";
-        public const string UrlLocalFormatNodeAddUser = "http://localhost:{0}/api/users/super?secret=YOUR_SECRET_HERE";
+        public const string UrlLocalFormatNodeAddUser = "http://localhost:{0}/api/users/super?secret={1}";
+        private const string DefaultSuperUserSecret = "YOUR_SECRET_HERE";
         public const string UrlIPFormat = "http://{1}:{0}/app/account#/login";
         public const string UrlIPFormatNode = "http://{1}:{0}/api/test";
         /// <summary>
@@ -133,10 +136,11 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                 int port;
                 if (!RegistryHelper.TryGetPort(out port))
                     return;
-                string url = string.Format(UrlLocalFormatNodeAddUser, port.ToString(CultureInfo.InvariantCulture));
-                // Values are inserted without JSON escaping, so a quote or backslash in the e-mail
-                // or password yields malformed JSON.
-                var obj = String.Format("\"email\":\"{0}\",\"password\":\"{1}\"", LicenseManagement.Instance.Email, LicenseManagement.Instance.Password);
+                string url = string.Format(UrlLocalFormatNodeAddUser, port.ToString(CultureInfo.InvariantCulture),
+                    Uri.EscapeDataString(Environment.GetEnvironmentVariable(TestPrismWebConnection.SuperUserSecretSetting) ?? DefaultSuperUserSecret));
+                // JsonConvert.ToString quotes and escapes each value, and null becomes an empty
+                // string.
+                var obj = String.Format("\"email\":{0},\"password\":{1}", JsonConvert.ToString(LicenseManagement.Instance.Email ?? string.Empty), JsonConvert.ToString(LicenseManagement.Instance.Password ?? string.Empty));
                 obj = "{" + obj + "}";
                 HttpFenbenoClient.HttpPostRequest(url, obj);
             }
