@@ -20,9 +20,9 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                     // false.
                     if (item["testStatus"].ToString().ToUpper() == "PASS") continue;
 
-                    // HasValues is false for scalar tokens, so only a message with child values is
-                    // copied.
-                    if (item["errorMessage"].HasValues)
+                    // Any message the item has is copied; a missing or blank one gets the generic
+                    // text.
+                    if (item["errorMessage"] != null)
                     {
                         ErrorMessage = item["errorMessage"].ToString();
                         if(string.IsNullOrWhiteSpace(ErrorMessage))

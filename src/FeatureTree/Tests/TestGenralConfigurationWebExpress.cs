@@ -19,9 +19,9 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                     // Only the first non-passing item is reported; later items are not examined.
                     if (item["testStatus"].ToString().ToUpper() == "PASS") continue;
 
-                    // HasValues is false for a plain string token, so a bare string message falls
-                    // back to the generic text.
-                    if (item["errorMessage"].HasValues)
+                    // Any message the item has is copied; a missing or blank one falls back to the
+                    // generic text.
+                    if (item["errorMessage"] != null)
                     {
                         ErrorMessage = item["errorMessage"].ToString();
                         if (string.IsNullOrWhiteSpace(ErrorMessage))
