@@ -225,8 +225,7 @@ namespace Prism.Setup.UX
         /// <param name="name">Name of target process.</param>
         public static bool FindAndKillProcess(string name)
         {
-            // Any exception ends the whole scan, so processes later in the list are left running
-            // once one Kill fails.
+            // A process that can't be killed is skipped, so the scan goes on to the rest.
             try
             {
                 foreach (var process in System.Diagnostics.Process.GetProcesses())
@@ -235,7 +234,14 @@ namespace Prism.Setup.UX
                     // name begins with the given name is killed.
                     if (process.ProcessName.StartsWith(name))
                     {
-                        process.Kill();
+                        try
+                        {
+                            process.Kill();
+                        }
+                        catch (Exception)
+                        {
+                            // already exited, or not ours to kill.
+                        }
                     }
                 }
             }

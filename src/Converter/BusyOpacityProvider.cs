@@ -21,8 +21,8 @@ namespace Prism.Setup.UX.Converter
 			{
 				double result = 1.0;
 				// A missing or unparsable parameter falls back to 1.0, so the element stays fully
-				// opaque.
-				if (parameter != null && double.TryParse(parameter.ToString(), out result))
+				// opaque. The parameter is written in XAML, so it is read with the invariant culture.
+				if (parameter != null && double.TryParse(parameter.ToString(), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result))
 				{
 					return result;
 				}

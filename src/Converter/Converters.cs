@@ -81,7 +81,7 @@ namespace Prism.Setup.UX.Converter
             {
                 return Custom.portNegative;
             }
-            else if(port >= UInt16.MaxValue)
+            else if(port > UInt16.MaxValue)
             {
                 return String.Format(Custom.portToBig, UInt16.MaxValue.ToString("N0"));
             }

@@ -402,10 +402,8 @@ namespace Prism.Setup.UX.Dependencies
         /// </summary>
         /// <param name="d">The d.</param>
         /// <param name="value">The value.</param>
-        public static void SetLinkForeground(DependencyObject d, double value)
+        public static void SetLinkForeground(DependencyObject d, Brush value)
         {
-            // The value is a double while the property type is Brush, so SetValue rejects it at
-            // run time.
             d?.SetValue(LinkForegroundProperty, value);
         }
 

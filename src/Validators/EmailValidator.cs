@@ -16,7 +16,7 @@ namespace Prism.Setup.UX.Validators
 
             try
             {
-                var regexMatch = System.Text.RegularExpressions.Regex.Match(email, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,3})+)$");
+                var regexMatch = System.Text.RegularExpressions.Regex.Match(email, @"^([\w\.\-]+)@([\w\-]+)((\.(\w){2,})+)$");
                 if (regexMatch.Success)
                 {
                     // A second check: the constructor throws on a format it rejects, and the catch

@@ -141,7 +141,7 @@ namespace Prism.Setup.UX.Resources.Localized {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to The port must be below {0}..
+        ///   Looks up a localized string similar to The port can be at most {0}..
         /// </summary>
         public static string portToBig {
             get {
