@@ -215,15 +215,14 @@ namespace Prism.Setup.UX.ViewModel
             if (features.Any(f => f.Id.Contains("PrismBIStudio_Feature")))
             {
                 DeserializeEmbeded();
-                // First throws when no id matches, so the null checks never apply. The exception
-                // propagates out of the constructor.
-                var feature = features.First(f => f.Id.Contains("PrismServerBDFeature"));
+                // An id that the old tree lacks leaves its choice to the embedded tree.
+                var feature = features.FirstOrDefault(f => f.Id.Contains("PrismServerBDFeature"));
                 if (feature != null && feature.Selected)
                 {
                     _embededFeatureTree.SetFeatureSelected("PrismServerBDFeature", true);
                     _embededFeatureTree.SetFeatureSelected("PrismServerFeature", false);
                 }
-                var featureIIs = features.First(f => f.Id.Contains("IIsFeature"));
+                var featureIIs = features.FirstOrDefault(f => f.Id.Contains("IIsFeature"));
                 if (featureIIs != null && featureIIs.Selected)
                 {
                     _embededFeatureTree.SetFeatureSelected("IIsFeature", true);
@@ -1846,7 +1845,7 @@ namespace Prism.Setup.UX.ViewModel
                 WixUx.Model.Engine.Log(LogLevel.Error, String.Format("ErrorMessage:{0}", e.Message));
                 if (WixUx.Model.Command.Display != Display.Full)
                 {
-                    RootViewModel.ExitInstaller(0);
+                    RootViewModel.ExitInstaller(1);
                 }
 
                 State = InstallationState.Failed;
@@ -2481,10 +2480,10 @@ namespace Prism.Setup.UX.ViewModel
                 }
                 State = InstallationState.Uninstaled;
                 Model.InstallationReportModel.SendTrackAsync("info", string.Empty, "stp_uninstall", null);
-                // Non-interactive uninstalls exit here with 0, even when the uninstall failed.
+                // Non-interactive uninstalls exit here, with 1 when the uninstall failed.
                 if (WixUx.Model.Command.Display != Display.Full)
                 {
-                    RootViewModel.ExitInstaller(0);
+                    RootViewModel.ExitInstaller(e.Status.Succeeded() ? 0 : 1);
                 }
                 if (e.Status.Succeeded())
                 {

@@ -264,7 +264,8 @@ namespace Prism.Setup.UX.ViewModel
             {
                 // Windows Installer holds this global mutex while an installation runs, so taking
                 // it means no other install is in progress.
-                m = Mutex.OpenExisting(@"Global\_MSIExecute", MutexRights.Synchronize);
+                // Modify is the right that ReleaseMutex needs.
+                m = Mutex.OpenExisting(@"Global\_MSIExecute", MutexRights.Synchronize | MutexRights.Modify);
                 available = m.WaitOne(TimeSpan.FromSeconds(waitTime), false);
             }
             catch (WaitHandleCannotBeOpenedException)

@@ -48,9 +48,8 @@ namespace Prism.Setup.UX.ViewModel
         public bool HasLicense
         {
             get { return _hasLicense; }
-            // Raises only "NotHasLicense", so bindings to HasLicense and IsNamed refresh when
-            // IsLoaded changes, which raises both.
-            private set { UpdateOnChangeAndRaise(ref _hasLicense, value, "NotHasLicense"); }
+            // NotHasLicense and IsNamed read this value too, so they are raised with it.
+            private set { UpdateOnChangeAndRaise(ref _hasLicense, value, new string[] { "HasLicense", "NotHasLicense", "IsNamed" }); }
         }
 
         public bool NotHasLicense
