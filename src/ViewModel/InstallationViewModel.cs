@@ -1037,7 +1037,7 @@ namespace Prism.Setup.UX.ViewModel
                     try
                     {
                         var additionalTrackingEvents = new List<KeyValuePair<string, string>>() {
-                                                                   new KeyValuePair<string, string>("error", string.Format("\"{0}\"", ErrorMessage.Replace("\\","")) ),
+                                                                   new KeyValuePair<string, string>("error", Newtonsoft.Json.JsonConvert.ToString(ErrorMessage) ),
                                                                    new KeyValuePair<string, string>("downloadPrecentage", string.Format("\"{0} - {1}\"", DownloadedProgress, TotalDownloadedProgress) )
                         };
                         additionalTrackingEvents.AddRange(Prism.Setup.UX.Model.InstallationReportModel.CommonStpEndTrackingAtr(this));
@@ -2437,7 +2437,7 @@ namespace Prism.Setup.UX.ViewModel
                 }
 
                 var additionalTrackingEvents = new List<KeyValuePair<string, string>>() { 
-                                new KeyValuePair<string, string>("error", String.Format("\"{0}\"", e.ErrorMessage.Replace("\\","")) )
+                                new KeyValuePair<string, string>("error", Newtonsoft.Json.JsonConvert.ToString(e.ErrorMessage) )
                             };
                 additionalTrackingEvents.AddRange(Prism.Setup.UX.Model.InstallationReportModel.CommonStpEndTrackingAtr(this));
                 Model.InstallationReportModel.SendTrackAsync("warn", "stp_warning", "Inst",
