@@ -33,8 +33,8 @@ namespace Prism.Setup.UX.View
         }
 
         /// <summary>
-        /// Loaded can fire again when the control is re-added. Each time, another LocationChanged
-        /// handler is attached for the same popup.
+        /// Loaded can fire again when the control is re-added; the LocationChanged handler is
+        /// attached for the popup only the first time.
         /// </summary>
         private void Popup_Loaded(object sender, RoutedEventArgs e)
         {
@@ -43,6 +43,8 @@ namespace Prism.Setup.UX.View
             {
                 return;
             }
+            // Attached once: a later Loaded of the same popup adds no second window handler.
+            pp.Loaded -= Popup_Loaded;
             // The lambda captures this popup, so it is nudged on every move of the hosting window.
             HostingWindow.LocationChanged += (s, a) =>
             {

@@ -77,6 +77,8 @@ namespace Prism.Setup.UX.View
             var pp = sender as Popup;
             if (pp == null || HostingWindow == null)
                 return;
+            // Attached once: a later Loaded of the same popup adds no second window handler.
+            pp.Loaded -= Popup_Loaded;
 
             // The placement callback is set only once per popup. For example, a 200-wide target
             // and a 40-high popup give an origin of (183, -20), so the popup is centred on the
