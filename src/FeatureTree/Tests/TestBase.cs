@@ -82,6 +82,10 @@ namespace Prism.Setup.UX.FeatureTree.Tests
             {
                 return MyServiceStatus.Error;
             }
+            finally
+            {
+                service.Dispose();
+            }
         }
 
         public enum MyServiceStatus
