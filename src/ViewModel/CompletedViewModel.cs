@@ -76,13 +76,9 @@ namespace Prism.Setup.UX.ViewModel
         public bool IsRebootRequired
         {
             get { return _isRebootRequired; }
-            private set { UpdateOnChangeAndRaise(ref _isRebootRequired, value, nameof(IsRebootRequired)); }
+            private set { UpdateOnChangeAndRaise(ref _isRebootRequired, value, new[] { nameof(IsRebootRequired), nameof(NoRebootRequired) }); }
         }
 
-        /// <summary>
-        /// No change notification is raised for this property, so bindings to it see only its value
-        /// when first read.
-        /// </summary>
         public bool NoRebootRequired
         {
             get { return !_isRebootRequired; }
@@ -149,11 +145,9 @@ namespace Prism.Setup.UX.ViewModel
             IsElastiCubeable = adv.IsElatiCubeManagerSelected || adv.IsServerConsoleSelected || adv.IsServerSupported;
             IsRebootRequired = parent.RebootRequired;
         }
-        /// <summary>
-        /// IsElastiCubeable is not reset here and keeps its last value.
-        /// </summary>
         private void Unload()
         {
+            IsElastiCubeable = false;
             IsManagerable = false;
             IsStudioable = false;
             IsWebable = false;

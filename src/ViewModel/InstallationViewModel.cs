@@ -1374,11 +1374,10 @@ namespace Prism.Setup.UX.ViewModel
         private string BytesToGBString(long bytesToConvert)
         {
             // Whole gigabytes use 1024-based division. The digit after the dot is the leftover
-            // megabytes divided by 100, which gives 0 to 10. Example: 7,000,000,000 bytes gives
-            // "6.5GB", from 6 GB plus 519 MB, and 519 / 100 = 5.
+            // megabytes in tenths of a gigabyte, 0 to 9. Example: 7,000,000,000 bytes gives
+            // "6.5GB", from 6 GB plus 531 MB, and 531 * 10 / 1024 = 5.
             var valueGB = (bytesToConvert / 1024 / 1024 / 1024).ToString();
-            // Leftover megabytes of 1000 to 1023 yield "10", so the text can read like "6.10GB".
-            var valueDecimal = (bytesToConvert / 1024 / 1024 % 1024 / 100).ToString();
+            var valueDecimal = (bytesToConvert / 1024 / 1024 % 1024 * 10 / 1024).ToString();
             return string.Format("{0}.{1}GB", valueGB, valueDecimal);
         }
 
@@ -1505,7 +1504,8 @@ namespace Prism.Setup.UX.ViewModel
                 {
                     WixUx.Model.Engine.Log(LogLevel.Verbose, "Load File into stream:" + _featureFile);
                     var featureSerial = new XmlSerializer(typeof(FeatureTree.FeatureTree));
-                    FeatureTreeInstallation = (FeatureTree.FeatureTree)featureSerial.Deserialize(StreamResource);
+                    using (StreamResource)
+                        FeatureTreeInstallation = (FeatureTree.FeatureTree)featureSerial.Deserialize(StreamResource);
                     WixUx.Model.Engine.Log(LogLevel.Verbose, "FeatureTreeInstallation:" + FeatureTreeInstallation.InstallationTypes.Count.ToString(CultureInfo.InvariantCulture));
                     // This check runs after Count has already been read, so a null tree throws
                     // first and is handled by the catch block.
@@ -1619,7 +1619,8 @@ namespace Prism.Setup.UX.ViewModel
                 if (StreamResource != null)
                 {
                     var featureSerial = new XmlSerializer(typeof(FeatureTree.FeatureTree));
-                    _prefeatureTree = (FeatureTree.FeatureTree)featureSerial.Deserialize(StreamResource);
+                    using (StreamResource)
+                        _prefeatureTree = (FeatureTree.FeatureTree)featureSerial.Deserialize(StreamResource);
                 }
                 StreamResource.Close();
             }

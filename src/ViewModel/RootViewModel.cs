@@ -283,6 +283,7 @@ namespace Prism.Setup.UX.ViewModel
                 // The mutex is released only when WaitOne acquired it; releasing one that is not
                 // owned would throw.
                 if (m != null && available) m.ReleaseMutex();
+                if (m != null) m.Dispose();
             }
 
             return available;
@@ -322,11 +323,13 @@ namespace Prism.Setup.UX.ViewModel
             {
                 // The 64-bit view is opened so the plain paths read native keys, while the
                 // WOW6432Node entries reach the 32-bit ones explicitly.
-                var localKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
-                var regkey = localKey.OpenSubKey(key);
-                // A missing value makes ToString throw, and the catch then returns an empty
-                // string, which the caller treats as not pending.
-                if (regkey != null) retVal = regkey.GetValue(valueName).ToString();
+                using (var localKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
+                using (var regkey = localKey.OpenSubKey(key))
+                {
+                    // A missing value makes ToString throw, and the catch then returns an empty
+                    // string, which the caller treats as not pending.
+                    if (regkey != null) retVal = regkey.GetValue(valueName).ToString();
+                }
             }
             catch (Exception)
             {
