@@ -1529,7 +1529,6 @@ namespace Prism.Setup.UX.ViewModel
                     ErrorMessage = Validation.txt_Noprivilege;
                     State = InstallationState.Failed;
                 }
-                if (StreamResource != null) StreamResource.Close();
             }
             catch (Exception e)
             {
