@@ -168,25 +168,24 @@ namespace Prism.Setup.UX.ViewModel
             Register();
             RegisterMonitor();
             IsWebIISSupported = !IsWinXPOrLower();
-            // This local shadows the _timer field. It only requeries command CanExecute every 500
-            // ms and never touches the process-polling timer.
-            var _timer = new DispatcherTimer();
-            _timer.Interval = TimeSpan.FromMilliseconds(500);
-            _timer.IsEnabled = true;
-            _timer.Tick += (a, b) => CommandManager.InvalidateRequerySuggested();
+            // Requeries command CanExecute every 500 ms; the process-polling timer is _timer.
+            var requeryTimer = new DispatcherTimer();
+            requeryTimer.Interval = TimeSpan.FromMilliseconds(500);
+            requeryTimer.IsEnabled = true;
+            requeryTimer.Tick += (a, b) => CommandManager.InvalidateRequerySuggested();
         }
         
         private void DeserializeEmbeded()
         {
             try
             {
-                var StreamResource = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(FeatureTreeEmbededResource);
-                if (StreamResource != null)
+                var stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(FeatureTreeEmbededResource);
+                if (stream != null)
                 {
                     var featureSerial = new XmlSerializer(typeof(FeatureTree.FeatureTree));
-                    _embededFeatureTree = (FeatureTree.FeatureTree)featureSerial.Deserialize(StreamResource);
+                    _embededFeatureTree = (FeatureTree.FeatureTree)featureSerial.Deserialize(stream);
                 }
-                StreamResource.Close();
+                stream.Close();
             }
             catch (Exception e)
             {
@@ -510,16 +509,14 @@ namespace Prism.Setup.UX.ViewModel
                 if (_websiteName == null)
                 {
                     var name = IISFunctions.webSiteName;
-                    string val;
                     if (!string.IsNullOrEmpty(name))
                     {
-                        WixUx.Model.Engine.StringVariables["webSiteNameVar"] = val = name;
-                        _websiteName = val;
+                        WixUx.Model.Engine.StringVariables["webSiteNameVar"] = _websiteName = name;
                     }
                     else
                     {
-                        _websiteName = val = WixUx.Model.Engine.StringVariables["webSiteNameVar"];
-                        IISFunctions.webSiteName = val;
+                        _websiteName = WixUx.Model.Engine.StringVariables["webSiteNameVar"];
+                        IISFunctions.webSiteName = _websiteName;
                     }
                 }
                 return _websiteName;
@@ -1139,9 +1136,8 @@ namespace Prism.Setup.UX.ViewModel
 
             // Each test runs on a pool thread. Its callback recurses into CheckComponents for a
             // retry or for the next test, so later property changes come from that thread.
-            Task.Factory.StartNew(() => Tests[i].Execute(p =>
+            Task.Factory.StartNew(() => Tests[i].Execute(passed =>
                 {
-                    var passed = p;
                     if (!passed)
                     {
                         Tests[i].RetryCount++;
@@ -1182,12 +1178,12 @@ namespace Prism.Setup.UX.ViewModel
                 }));
         }
 
-        private void sendErrorTracking(string ErrorMessage)
+        private void sendErrorTracking(string errorMessage)
         {
             try
             {
                 var additionalTrackingEvents = new List<KeyValuePair<string, string>>() {
-                    new KeyValuePair<string, string>("error", Newtonsoft.Json.JsonConvert.ToString(ErrorMessage))
+                    new KeyValuePair<string, string>("error", Newtonsoft.Json.JsonConvert.ToString(errorMessage))
                 };
                 additionalTrackingEvents.AddRange(Prism.Setup.UX.Model.InstallationReportModel.CommonStpEndTrackingAtr(this));
                 Model.InstallationReportModel.SendTrackAsync("err", "stp_end", "stp_fail",
@@ -1387,7 +1383,7 @@ namespace Prism.Setup.UX.ViewModel
         /// </summary>
         private  long DirSize(DirectoryInfo d)
         {
-            var size = (long)0;
+            long size = 0;
             // Add file sizes.
             FileInfo[] files = d.GetFiles();
             foreach (FileInfo fi in files)
@@ -1485,27 +1481,27 @@ namespace Prism.Setup.UX.ViewModel
             {
                 WixUx.Model.Engine.Log(LogLevel.Verbose, "FeatureFile:" + _featureFile);
 
-                Stream StreamResource;
+                Stream stream;
 
                 // A feature file saved by a previous successful install takes priority over the
                 // embedded default tree.
                 if (File.Exists(_featureFile))
                 {
                     WixUx.Model.Engine.Log(LogLevel.Verbose, " File exsist FeatureFile:" + _featureFile);
-                    StreamResource = new FileStream(_featureFile, FileMode.Open);
+                    stream = new FileStream(_featureFile, FileMode.Open);
                 }
                 else
                 {
                     WixUx.Model.Engine.Log(LogLevel.Verbose, " File not exsist FeatureFile:" + _featureFile);
-                    StreamResource = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(FeatureTreeEmbededResource);
+                    stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(FeatureTreeEmbededResource);
                 }
 
-                if (StreamResource != null)
+                if (stream != null)
                 {
                     WixUx.Model.Engine.Log(LogLevel.Verbose, "Load File into stream:" + _featureFile);
                     var featureSerial = new XmlSerializer(typeof(FeatureTree.FeatureTree));
-                    using (StreamResource)
-                        FeatureTreeInstallation = (FeatureTree.FeatureTree)featureSerial.Deserialize(StreamResource);
+                    using (stream)
+                        FeatureTreeInstallation = (FeatureTree.FeatureTree)featureSerial.Deserialize(stream);
                     WixUx.Model.Engine.Log(LogLevel.Verbose, "FeatureTreeInstallation:" + FeatureTreeInstallation.InstallationTypes.Count.ToString(CultureInfo.InvariantCulture));
                     // This check runs after Count has already been read, so a null tree throws
                     // first and is handled by the catch block.
@@ -1577,8 +1573,7 @@ namespace Prism.Setup.UX.ViewModel
             psi.RedirectStandardError = false;
             psi.CreateNoWindow = true;
             psi.Arguments = args;
-            var process = new System.Diagnostics.Process();
-            process = System.Diagnostics.Process.Start(psi);
+            var process = System.Diagnostics.Process.Start(psi);
             process.WaitForExit();
         }
 
@@ -1605,23 +1600,23 @@ namespace Prism.Setup.UX.ViewModel
         {
             try
             {
-                Stream StreamResource;
+                Stream stream;
                 if (File.Exists(_featureFile))
                 { 
-                    StreamResource = new FileStream(_featureFile, FileMode.Open);
+                    stream = new FileStream(_featureFile, FileMode.Open);
                 }
                 else
                 {
-                    StreamResource = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(FeatureTreeEmbededResource);
+                    stream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(FeatureTreeEmbededResource);
                 }
 
-                if (StreamResource != null)
+                if (stream != null)
                 {
                     var featureSerial = new XmlSerializer(typeof(FeatureTree.FeatureTree));
-                    using (StreamResource)
-                        _prefeatureTree = (FeatureTree.FeatureTree)featureSerial.Deserialize(StreamResource);
+                    using (stream)
+                        _prefeatureTree = (FeatureTree.FeatureTree)featureSerial.Deserialize(stream);
                 }
-                StreamResource.Close();
+                stream.Close();
             }
             catch (Exception e)
             {
@@ -1733,8 +1728,7 @@ namespace Prism.Setup.UX.ViewModel
             }
             else if (id.StartsWith("FenbenoSC.", StringComparison.OrdinalIgnoreCase))
             {
-                // Substring(10) leaves the leading "." of the 11-character prefix in place, so the
-                // name starts with a dot.
+                // The prefix is 10 characters long, so the rest of the id becomes the name.
                 name = id.Substring(10);
                 name = name.Replace('_', ' ');
             }
@@ -2105,9 +2099,6 @@ namespace Prism.Setup.UX.ViewModel
                     // 7.5 GB on a new install, blocked upgrade, then missing privileges.
                     if (Downgrade)
                     {
-                        var prm = new List<KeyValuePair<string, string>>() {
-                            new KeyValuePair<string, string>("downgrade", "true" )
-                        };
                         var output = BrandTools.Convert(Validation.error_DownGradeDetected, Brand.brand, InstalledVersion);
                         ErrorMessage = output;
                         State = InstallationState.Failed;
@@ -2174,7 +2165,7 @@ namespace Prism.Setup.UX.ViewModel
                             // In licence-only mode the licence screen is built off the caller's
                             // thread. The state becomes Registration whether that succeeds or
                             // fails.
-                            Helper.ThreadTools.Run(this.GetType().Name + "." + "DetectComplete", () =>
+                            Helper.ThreadTools.Run(GetType().Name + ".DetectComplete", () =>
                             {
                                 LicenseViewModel = new LicenseViewModel(this, InstallationState.Applied, false);
                             },
@@ -2633,7 +2624,7 @@ namespace Prism.Setup.UX.ViewModel
                             {
                                 IsSupportClicked = true;
                             }
-                            System.Diagnostics.Process.Start((string)p);
+                            System.Diagnostics.Process.Start(url);
                         }
                         catch
                         {

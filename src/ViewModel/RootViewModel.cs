@@ -28,7 +28,7 @@ namespace Prism.Setup.UX.ViewModel
         private ICommand _proceedCommand;
         private ICommand _refreshCommand;
 
-        private InstallationState _PreviewsStep = InstallationState.ProceedInstallation;
+        private InstallationState _previousStep = InstallationState.ProceedInstallation;
 
         public InstallationState PreviousInstallationState = InstallationState.DetectedAbsent;
 
@@ -145,7 +145,7 @@ namespace Prism.Setup.UX.ViewModel
                 var serverConsoleProcess = new PrismProcess(Resources.Localized.Process.process_name_console, Resources.Localized.Process.process_name_console, false);
                 // An already running console counts as started, so a second instance is not
                 // launched.
-                if (serverConsoleProcess != null && serverConsoleProcess.IsRunning) return true;
+                if (serverConsoleProcess.IsRunning) return true;
 
                 string appPath = System.IO.Path.Combine(ProgramFilesx86(), Brand.brand_company, Brand.brand_product, Brand.Brand_ServerConsoleFileName);
                 if (System.IO.File.Exists(appPath))
@@ -166,7 +166,6 @@ namespace Prism.Setup.UX.ViewModel
         {
             try
             {
-                string appPathConsole = System.IO.Path.Combine(ProgramFilesx86(), Brand.brand_company, Brand.brand_product, Brand.Brand_ServerConsoleFileName);
                 string appPath = System.IO.Path.Combine(ProgramFilesx86(), Brand.brand_company, Brand.brand_product, Brand.Brand_BIStudioFileName);
                 if (System.IO.File.Exists(appPath))
                 {
@@ -291,7 +290,7 @@ namespace Prism.Setup.UX.ViewModel
 
         public static bool SystemRebootPending()
         {
-            var rrKeys = new Dictionary<string, string>
+            var rebootKeys = new Dictionary<string, string>
             {
                 { @"SOFTWARE\Microsoft\Updates", "UpdateExeVolatile" },
                 { @"SOFTWARE\WOW6432Node\Microsoft\Updates", "UpdateExeVolatile" },
@@ -303,7 +302,7 @@ namespace Prism.Setup.UX.ViewModel
                 { @"SYSTEM\Setup", "SystemSetupInProgress" }
             };
 
-            foreach (var key in rrKeys)
+            foreach (var key in rebootKeys)
             {
                 var val = TryReadRegValue(key.Key, key.Value);
                 // Any value that is not blank and not "0" counts as pending; the first hit is
@@ -351,8 +350,7 @@ namespace Prism.Setup.UX.ViewModel
                 startInfo.CreateNoWindow = true;
                 // Forced restart with a delay, e.g. 15 gives "-f -r -t 15".
                 startInfo.Arguments = String.Format("-f -r -t {0}", restartInSeconds);
-                System.Diagnostics.Process prc = new System.Diagnostics.Process();
-                prc = System.Diagnostics.Process.Start(startInfo);
+                System.Diagnostics.Process.Start(startInfo);
             }
             catch (Exception ex)
             {
@@ -459,7 +457,7 @@ namespace Prism.Setup.UX.ViewModel
                             CloseCommand.Execute(null);
                         }
                         // The state before cancelling is kept so ProceedCommand can return to it.
-                        _PreviewsStep = InstallationViewModel.State;
+                        _previousStep = InstallationViewModel.State;
                         InstallationViewModel.State = InstallationState.Cancel;
                     }, (object p) =>
                     {
@@ -481,7 +479,7 @@ namespace Prism.Setup.UX.ViewModel
             get
             {
                 // Restores the state saved by cancel, or ProceedInstallation if cancel never ran.
-                _proceedCommand = new RelayCommand((object param) => InstallationViewModel.State = _PreviewsStep);
+                _proceedCommand = new RelayCommand((object param) => InstallationViewModel.State = _previousStep);
                 return _proceedCommand;
             }
         }
