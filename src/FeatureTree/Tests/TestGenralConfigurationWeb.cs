@@ -8,13 +8,12 @@ namespace Prism.Setup.UX.FeatureTree.Tests
     {
         public override bool Execute()
         {
-            var successfulConfig = true;
             try
             {
                 // The string is expected to be a JSON array; a parse failure or a missing field
                 // lands in the catch and reports the generic message.
-                var testBase = JArray.Parse(OxygenLicense.Instance.Info.systemCheck("web"));
-                foreach (var item in testBase)
+                var results = JArray.Parse(OxygenLicense.Instance.Info.systemCheck("web"));
+                foreach (var item in results)
                 {
                     // The first item whose status is not PASS (any case) ends the check with
                     // false.
@@ -43,7 +42,7 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                 TrackingErrorMessage = ErrorMessage = "Failed to perform system check";
                 return false;
             }
-            return successfulConfig;
+            return true;
         }
     }
 }

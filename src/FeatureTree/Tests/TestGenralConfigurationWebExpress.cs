@@ -8,13 +8,12 @@ namespace Prism.Setup.UX.FeatureTree.Tests
     {
         public override bool Execute()
         {
-            var successfulConfig = true;
             try
             {
                 // The string is expected to be a JSON array; anything else throws into the catch
                 // below, which reports a generic failure.
-                var testBase = JArray.Parse(OxygenLicense.Instance.Info.systemCheck("webExpress"));
-                foreach (var item in testBase)
+                var results = JArray.Parse(OxygenLicense.Instance.Info.systemCheck("webExpress"));
+                foreach (var item in results)
                 {
                     // Only the first non-passing item is reported; later items are not examined.
                     if (item["testStatus"].ToString().ToUpper() == "PASS") continue;
@@ -42,7 +41,7 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                 TrackingErrorMessage = ErrorMessage = "Failed to perform system check";
                 return false;
             }
-            return successfulConfig;
+            return true;
         }
     }
 }

@@ -61,10 +61,7 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                 if(isSvcRunning)
                 {
                     var file = Path.Combine(GetProgramFilesX64(), UtilExe);
-                    // string.Format with no arguments returns the text unchanged, except that
-                    // braces would be treated as format items.
-                    var args = string.Format(CommandArgs);
-                    var ret = StartCmdProcess(file, args, timout);
+                    var ret = StartCmdProcess(file, CommandArgs, timout);
                     switch (ret)
                     {
                         case 0:
@@ -91,9 +88,7 @@ namespace Prism.Setup.UX.FeatureTree.Tests
         public static int StartCmdProcess(string file, string args, int timeOut)
         {
             int status = 999;
-            var cmdPath = file;
-
-            ProcessStartInfo psi = new ProcessStartInfo(cmdPath);
+            ProcessStartInfo psi = new ProcessStartInfo(file);
 
             psi.UseShellExecute = false;
             psi.RedirectStandardInput = false;
@@ -101,7 +96,7 @@ namespace Prism.Setup.UX.FeatureTree.Tests
             psi.RedirectStandardError = false;
             psi.CreateNoWindow = true;
             psi.Arguments = args;
-            psi.WorkingDirectory = Path.GetDirectoryName(cmdPath);
+            psi.WorkingDirectory = Path.GetDirectoryName(file);
 
             using (Process process = Process.Start(psi))
             {
@@ -112,7 +107,7 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                 if (process.WaitForExit(timeOut))
                 {
                     status = process.ExitCode;
-                    if (status != 0) Engine.Log(LogLevel.Standard, $"Error during {TestName} test. {Path.GetFileName(file)} exitcode:{status.ToString()}, output:\n{output.Result}");
+                    if (status != 0) Engine.Log(LogLevel.Standard, $"Error during {TestName} test. {Path.GetFileName(file)} exitcode:{status}, output:\n{output.Result}");
                 }
                 else
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Net;
 using System.IO;
 using System.Text;
@@ -59,9 +60,9 @@ namespace Prism.Setup.UX.FeatureTree.Tests
             var successfulConfig = false;
             var errorMsg = string.Empty;
 
-            // ind runs from 1 to MaxRetry, so there are five attempts and the log shows attempts 1
-            // to 5.
-            for (int ind = 1; ind < MaxRetry + 1; ind++)
+            // attempt runs from 1 to MaxRetry, so there are five attempts and the log shows
+            // attempts 1 to 5.
+            for (int attempt = 1; attempt < MaxRetry + 1; attempt++)
             {
                 try
                 {
@@ -118,11 +119,11 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                 if (successfulConfig)
                     break;
 
-                Engine.Log(LogLevel.Standard, $"Retry #{ind.ToString()} of '{TestName}' test failed");
+                Engine.Log(LogLevel.Standard, $"Retry #{attempt} of '{TestName}' test failed");
                 // No wait follows the last attempt.
-                if (ind < MaxRetry)
+                if (attempt < MaxRetry)
                 {
-                    Engine.Log(LogLevel.Standard, $"Retring in {(RetryWait / 1000).ToString()} seconds");
+                    Engine.Log(LogLevel.Standard, $"Retring in {RetryWait / 1000} seconds");
                     System.Threading.Thread.Sleep(RetryWait);
                 }
 
@@ -155,7 +156,7 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                 // request.
                 ServicePointManager.ServerCertificateValidationCallback = AcceptLocalCertifications;
 
-                string url = string.Format(UrlLocalFormat, port.ToString(global::System.Globalization.CultureInfo.InvariantCulture), FenbenoProtocol);
+                string url = string.Format(UrlLocalFormat, port.ToString(CultureInfo.InvariantCulture), FenbenoProtocol);
                 errorMsg = $"Exception in CheckWebConectivity with URL \"{url}\"";
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(new Uri(url));
                 req.Timeout = 60 * 1000;
@@ -178,7 +179,7 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                     // Encure required Security protocol version 
                     if (FenbenoProtocol.Equals("https")) ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-                    url = string.Format(UrlIPFormat, port.ToString(global::System.Globalization.CultureInfo.InvariantCulture), serverName, FenbenoProtocol);
+                    url = string.Format(UrlIPFormat, port.ToString(CultureInfo.InvariantCulture), serverName, FenbenoProtocol);
                     errorMsg = $"Exception in CheckWebConectivity with URL \"{url}\"";
                     req = (HttpWebRequest)WebRequest.Create(new Uri(url));
                     req.Timeout = 30 * 1000;
@@ -187,18 +188,14 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                     res = req.GetResponse();
                 }
 
-                string strResult = string.Empty;
                 errorMsg = "Exception in CheckWebConectivity during reading response stream";
 
                 // Success only needs a non-null response stream; the body is never read.
                 using (Stream stream = res.GetResponseStream())
                 {
-                    if (!(stream is null))
+                    if (stream != null)
                     {
-                        using (StreamReader sr = new StreamReader(stream, Encoding.UTF8))
-                        {
-                            retVal = true;
-                        }
+                        retVal = true;
                     }
                 }
             }
@@ -274,7 +271,7 @@ namespace Prism.Setup.UX.FeatureTree.Tests
 
                 ServicePointManager.ServerCertificateValidationCallback = AcceptLocalCertifications;
 
-                string url = string.Format(UrlLocalFormatNode, port.ToString(global::System.Globalization.CultureInfo.InvariantCulture), FenbenoProtocol);
+                string url = string.Format(UrlLocalFormatNode, port.ToString(CultureInfo.InvariantCulture), FenbenoProtocol);
                 errorMsg = $"Exception in connectToiisNode with URL \"{url}\"";
                 HttpWebRequest req = (HttpWebRequest)WebRequest.Create(new Uri(url));
                 req.Method = "GET";
@@ -294,7 +291,7 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                     // Encure required Security protocol version 
                     if (FenbenoProtocol.Equals("https")) ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
-                    url = string.Format(UrlIPFormatNode, port.ToString(global::System.Globalization.CultureInfo.InvariantCulture), serverName, FenbenoProtocol);
+                    url = string.Format(UrlIPFormatNode, port.ToString(CultureInfo.InvariantCulture), serverName, FenbenoProtocol);
                     errorMsg = $"Exception in connectToiisNode with URL \"{url}\"";
 
                     req = (HttpWebRequest)WebRequest.Create(new Uri(url));
@@ -319,7 +316,7 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                 if (!RegistryHelper.TryGetPort(out port))
                     return;
 
-                string url = string.Format(UrlLocalFormatNodeAddUser, port.ToString(global::System.Globalization.CultureInfo.InvariantCulture), FenbenoProtocol,
+                string url = string.Format(UrlLocalFormatNodeAddUser, port.ToString(CultureInfo.InvariantCulture), FenbenoProtocol,
                     Uri.EscapeDataString(Environment.GetEnvironmentVariable(SuperUserSecretSetting) ?? DefaultSuperUserSecret));
                 // JsonConvert.ToString quotes and escapes each value, and null becomes an empty
                 // string.

@@ -99,11 +99,11 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                     }
                     if (!passed)
                     {
-                        Engine.Log(LogLevel.Standard, string.Format("Retry #{0} of '{1}' test failed", tryCount.ToString(), TestName));
+                        Engine.Log(LogLevel.Standard, string.Format("Retry #{0} of '{1}' test failed", tryCount, TestName));
                         // No wait after the last attempt, so a final failure returns at once.
                         if (tryCount < TestTryAcount)
                         {
-                            Engine.Log(LogLevel.Standard, string.Format("Retring in {0} seconds", (RetryWait / 1000).ToString()));
+                            Engine.Log(LogLevel.Standard, string.Format("Retring in {0} seconds", RetryWait / 1000));
                             Thread.Sleep(RetryWait);
                         }
                     }
@@ -156,7 +156,6 @@ namespace Prism.Setup.UX.FeatureTree.Tests
         /// </summary>
         private void connectToiisNode()
         {
-            bool success = false;
             string errstr = "Exception in connectToiisNode";
             try
             {
@@ -186,19 +185,11 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                     myRes = myReq.GetResponse();
                 }
 
-                string result = string.Empty;
                 errstr = "Exception in connectToiisNode during reading response stream";
 
-                // Opening the response stream counts as success; the body is never read.
-                using (Stream receiveStream = myRes.GetResponseStream())
+                // Opening the response stream is all; the body is never read.
+                using (myRes.GetResponseStream())
                 {
-                    if (receiveStream != null)
-                    {
-                        using (var readStream = new StreamReader(receiveStream, Encoding.UTF8))
-                        {
-                            success = true;
-                        }
-                    }
                 }
             }
             catch (Exception e)
@@ -246,10 +237,7 @@ namespace Prism.Setup.UX.FeatureTree.Tests
 
                 var myReq = (HttpWebRequest)WebRequest.Create(new Uri(url));
                 myReq.Method = "GET";
-                myReq.Timeout = 60000; // 1 min
                 myReq.UserAgent = "Mozilla/5.0 (Windows NT 6.1; WOW64) AppleWebKit/537.36 (KHTML, like Gecko) Chrome/33.0.1750.146 Safari/537.36";
-                // Overrides the one-minute timeout set above, so the first request waits 30
-                // seconds.
                 myReq.Timeout = WsTimeout;
                 WebResponse myRes;
                 try
@@ -268,17 +256,13 @@ namespace Prism.Setup.UX.FeatureTree.Tests
                     myRes = myReq.GetResponse();
                 }
 
-                string result = string.Empty;
                 errstr = "Exception in CheckExpressConectivity during reading response stream";
 
                 using (Stream receiveStream = myRes.GetResponseStream())
                 {
                     if (receiveStream != null)
                     {
-                        using (var readStream = new StreamReader(receiveStream, Encoding.UTF8))
-                        {
-                            success = true;
-                        }
+                        success = true;
                     }
                 }
             }
@@ -293,18 +277,18 @@ namespace Prism.Setup.UX.FeatureTree.Tests
         /// </summary>
         public static string GetIP4Address()
         {
-            string IP4Address = String.Empty;
+            string ip4Address = String.Empty;
 
-            foreach (IPAddress IPA in Dns.GetHostAddresses(Dns.GetHostName()))
+            foreach (IPAddress address in Dns.GetHostAddresses(Dns.GetHostName()))
             {
-                if (IPA.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
+                if (address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork)
                 {
-                    IP4Address = IPA.ToString();
+                    ip4Address = address.ToString();
                     break;
                 }
             }
 
-            return IP4Address;
+            return ip4Address;
         }
         /// <summary>
         /// Prefix match on the process name, so a given name also matches longer names starting

@@ -55,7 +55,6 @@ namespace Prism.Setup.UX.FeatureTree.Tests
         {
             bool passed = false;
             bool serviceSet = false;
-            string errorStr;
 
             try
             {
