@@ -268,10 +268,6 @@ namespace Prism.Setup.UX
                 var principal = new WindowsPrincipal(identity);
                 ret = principal.IsInRole(WindowsBuiltInRole.Administrator);
             }
-            catch (UnauthorizedAccessException)
-            {
-                ret = false;
-            }
             catch (Exception)
             {
                 ret = false;

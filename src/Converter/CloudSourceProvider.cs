@@ -44,8 +44,6 @@ namespace Prism.Setup.UX.Converter
 
         public static BitmapImage GetBitmapImage(string localName)
         {
-            // fitWidth is assigned but never read here, so images load at their native size.
-            double fitWidth = 245;
             Uri resourceUri = GetResourceUri(localName);
             string key = resourceUri.ToString();
             BitmapImage cachedImage;

@@ -77,14 +77,14 @@ namespace Prism.Setup.UX.Converter
 		/// <summary>
 		/// Pre returns the count itself, e.g. 2; Post returns the singular or plural word.
 		/// </summary>
-		private string YearToText(int dy)
+		private string YearToText(int years)
 		{
 			if (TextType == TextTypes.Pre)
 			{
-				return dy.ToString();
+				return years.ToString();
 			}
 
-			if (dy == 1)
+			if (years == 1)
 			{
 				return License.summary_year;
 			}
@@ -92,22 +92,22 @@ namespace Prism.Setup.UX.Converter
 			return License.summary_years;
 		}
 
-		private string DayToText(int ddoy)
+		private string DayToText(int days)
 		{
-			if (ddoy < 0)
+			if (days < 0)
 			{
 				return null;
 			}
 
 			// In Pre mode, 0 days shows the localized "last" text instead of "0"; 1 shows "1".
 			// Post uses the singular for both.
-			if (ddoy <= 1)
+			if (days <= 1)
 			{
 				if (TextType == TextTypes.Pre)
 				{
-					if (ddoy == 1)
+					if (days == 1)
 					{
-						return ddoy.ToString();
+						return days.ToString();
 					}
 					return License.summary_last;
 				}
@@ -117,7 +117,7 @@ namespace Prism.Setup.UX.Converter
 
 			if (TextType == TextTypes.Pre)
 			{
-				return ddoy.ToString();
+				return days.ToString();
 			}
 
 			return License.summary_days;
@@ -125,19 +125,19 @@ namespace Prism.Setup.UX.Converter
 		/// <summary>
 		/// A month difference under 1 yields null, so nothing is shown.
 		/// </summary>
-		private string MonthToText(int dm)
+		private string MonthToText(int months)
 		{
-			if (dm < 1)
+			if (months < 1)
 			{
 				return null;
 			}
 
 			if (TextType == TextTypes.Pre)
 			{
-				return dm.ToString();
+				return months.ToString();
 			}
 
-			if (dm == 1)
+			if (months == 1)
 			{
 				return License.summary_month;
 			}
@@ -167,12 +167,12 @@ namespace Prism.Setup.UX.Converter
 			// year: from November to February is 2 - 11 + 12 = 3.
 			if (today.AddMonths(1) < exp)
 			{
-				var dm = exp.Month - today.Month;
-				if (dm < 0)
+				var months = exp.Month - today.Month;
+				if (months < 0)
 				{
-					dm += 12;
+					months += 12;
 				}
-				return MonthToText(dm);
+				return MonthToText(months);
 			}
 
 			// Within a month, shows whole days remaining, rounded down; e.g. 1.9 days shows 1.

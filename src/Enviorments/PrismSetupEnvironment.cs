@@ -30,9 +30,9 @@ namespace Prism.Setup.UX.Enviorments
                 var cores = 0;
                 try
                 {
-                    var mbs = new ManagementObjectSearcher("Select * from Win32_Processor");
-                    foreach (var currentObject in mbs.Get())
-                        cores += int.Parse(currentObject["NumberOfCores"].ToString());
+                    var searcher = new ManagementObjectSearcher("Select * from Win32_Processor");
+                    foreach (var processor in searcher.Get())
+                        cores += int.Parse(processor["NumberOfCores"].ToString());
                 }
                 catch (Exception)
                 {
@@ -53,9 +53,7 @@ namespace Prism.Setup.UX.Enviorments
 
                 try
                 {
-                    var ci = new ComputerInfo();
-                    var memory = ci.TotalPhysicalMemory;
-                    ram = memory/Gigabyte;
+                    ram = new ComputerInfo().TotalPhysicalMemory / Gigabyte;
                 }
                 catch (Exception)
                 {

@@ -91,9 +91,7 @@ namespace Prism.Setup.UX.ViewModel
                     minWindowsServer = minVersion;
                 }
 
-                var str = Setup.UX.Resources.Localized.WelcomeScreen.txt_Xp32Warnning;
-                str = string.Format(str, minWindowsServer);
-                return str;
+                return string.Format(Setup.UX.Resources.Localized.WelcomeScreen.txt_Xp32Warnning, minWindowsServer);
             }
         }
 
