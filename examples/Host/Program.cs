@@ -1,6 +1,4 @@
 using System;
-using System.IO;
-using System.Reflection;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
 using Stubs.Burn;
 
@@ -14,21 +12,11 @@ namespace Host
     {
         public static int Main(string[] args)
         {
-            // Burn's host gives the application's domain BootstrapperCore.config as its configuration.
-            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", Path.Combine(AppContext.BaseDirectory, "BootstrapperCore.config"));
-
             LaunchAction action;
             if (args.Length == 0 || !Enum.TryParse(args[0], true, out action)) action = LaunchAction.Install;
-            object command = new Command();
-            SetField(command, "action", action);
-            SetField(command, "display", Display.Full);
-            if (args.Length > 1) SetField(command, "wzCommandLine", string.Join(" ", args, 1, args.Length - 1));
-            var cmd = (Command)command;
 
             var engine = new BurnEngine();
-            var application = new BootstrapperApplicationFactory().Create(engine, ref cmd);
-            engine.Application = application;
-            ((BootstrapperApplication)application).Engine.VersionVariables["WixBundleVersion"] = new Version(8, 1, 0, 0);
+            var application = engine.Load(action, Display.Full, args.Length > 1 ? string.Join(" ", args, 1, args.Length - 1) : null);
             Console.WriteLine("Created " + application.GetType().FullName + " for " + action);
 
             try
@@ -45,11 +33,6 @@ namespace Host
             }
             Console.WriteLine("Exit code: " + (engine.ExitCode.HasValue ? engine.ExitCode.Value.ToString() : "none"));
             return engine.ExitCode ?? 0;
-        }
-
-        private static void SetField(object command, string name, object value)
-        {
-            typeof(Command).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(command, value);
         }
     }
 }

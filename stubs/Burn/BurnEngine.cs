@@ -5,6 +5,8 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
 using Microsoft.Tools.WindowsInstallerXml.Bootstrapper;
@@ -43,6 +45,24 @@ namespace Stubs.Burn
         public IList<string> Messages
         {
             get { lock (_messages) return _messages.ToArray(); }
+        }
+
+        /// <summary>
+        /// Burn's loading of the application: BootstrapperCore.config, beside the program, names
+        /// the factory, which creates the application with this engine and the command.
+        /// </summary>
+        /// <param name="commandLine">The switches for the setup, or null.</param>
+        public IBootstrapperApplication Load(LaunchAction action, Display display, string commandLine)
+        {
+            AppDomain.CurrentDomain.SetData("APP_CONFIG_FILE", Path.Combine(AppContext.BaseDirectory, "BootstrapperCore.config"));
+            object command = new Command();
+            SetField(command, "action", action);
+            SetField(command, "display", display);
+            if (commandLine != null) SetField(command, "wzCommandLine", commandLine);
+            var cmd = (Command)command;
+            Application = new BootstrapperApplicationFactory().Create(this, ref cmd);
+            ((BootstrapperApplication)Application).Engine.VersionVariables["WixBundleVersion"] = new Version(8, 1, 0, 0);
+            return Application;
         }
 
         public void GetPackageCount(out int pcPackages)
@@ -196,6 +216,11 @@ namespace Stubs.Burn
         public void LaunchApprovedExe(IntPtr hwndParent, string wzApprovedExeForElevationId, string wzArguments, int dwWaitForInputIdleTimeout)
         {
             throw new NotSupportedException("The engine stand-in launches nothing.");
+        }
+
+        private static void SetField(object command, string name, object value)
+        {
+            typeof(Command).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(command, value);
         }
 
         private static long ToLong(Version v)
