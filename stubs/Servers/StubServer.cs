@@ -17,10 +17,7 @@ namespace Stubs.Servers
         public StubServer(Func<string, Tuple<int, string>> answer)
         {
             _answer = answer;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            Port = FreePort();
             Url = "http://127.0.0.1:" + Port + "/";
             _listener.Prefixes.Add(Url);
             _listener.Start();
@@ -28,6 +25,18 @@ namespace Stubs.Servers
         }
 
         public int Port { get; private set; }
+
+        /// <summary>
+        /// A port on 127.0.0.1 that nothing listens on now.
+        /// </summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
 
         public string Url { get; private set; }
 
