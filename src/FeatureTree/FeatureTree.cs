@@ -47,7 +47,10 @@ namespace Prism.Setup.UX.FeatureTree
             return Features().Where(f => f.Selected).SelectMany(f => f.Tests).ToList();
         }
 
-        private IEnumerable<Feature> Features()
+        /// <summary>
+        /// Every feature of the tree, in tree order.
+        /// </summary>
+        public IEnumerable<Feature> Features()
         {
             return InstallationTypes.SelectMany(t => t.Groups).SelectMany(g => g.Features);
         }

@@ -208,7 +208,7 @@ namespace Prism.Setup.UX.ViewModel
 
         private void adjustOldFeatureTreeStructure()
         {
-            var features = FeatureTreeInstallation.InstallationTypes.SelectMany(it => it.Groups).SelectMany(f => f.Features).ToList();
+            var features = FeatureTreeInstallation.Features().ToList();
             // An older saved tree that still lists the BIStudio feature is swapped for the
             // embedded tree. The server and IIS choices are carried over.
             if (features.Any(f => f.Id.Contains("PrismBIStudio_Feature")))
